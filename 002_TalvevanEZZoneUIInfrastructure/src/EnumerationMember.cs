@@ -1,0 +1,16 @@
+using System;
+
+namespace Talvevan.EZZone.UI.Infrastructure
+{
+    /// <summary>
+    /// EnumerationMember
+    /// </summary>
+    public class EnumerationMember
+    {
+        /// <summary>
+        /// Held as object, so enum values are boxed; compare them with Equals, not ==.
+        /// </summary>
+        public String Description { get; set; }
+        public Object Value { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Globalization;
+using System.Windows.Controls;
+
+namespace Talvevan.EZZone.UI.Infrastructure.ValidationRules
+{
+    public class PositiveNumberRule : ValidationRule
+    {
+        public override ValidationResult Validate(object value, CultureInfo cultureInfo)
+        {
+            if (value == null)
+                throw new ArgumentNullException("value");
+
+            var numberValue = 0.0;
+            Double.TryParse(value.ToString(), out numberValue);
+            if (numberValue >= 0)
+            {
+                return new ValidationResult(true, null);
+            }
+
+            return new ValidationResult(false, "Value must be a positive number");
+        }
+    }
+}
