@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using ExtendedObjectPool;
 
 namespace Talvevan.EZZone.Watbus.Connection
 {
@@ -13,6 +14,21 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// The maximum time to wait on a response
         /// </summary>
         internal const int WAIT_FOR_TIMEOUT = 5000;
+
+        /// <summary>
+        /// Offset of the function code in a packet.
+        /// </summary>
+        internal const int FUNCTION = 1;
+
+        /// <summary>
+        /// Offset of the subfunction code in a packet.
+        /// </summary>
+        internal const int SUB_FUNCTION = 2;
+
+        /// <summary>
+        /// A reply whose function code is at or above this is an exception response.
+        /// </summary>
+        internal const int EXCEPTION_RESPONSE = 0x50;
         #endregion
 
         #region Constructors
@@ -115,5 +131,30 @@ namespace Talvevan.EZZone.Watbus.Connection
         internal static Pool<System.Collections.Generic.List<int>> intListPool = new Pool<System.Collections.Generic.List<int>>();
         internal static Pool<WatbusAttributes> attributesPool = new Pool<WatbusAttributes>();
         #endregion
+    }
+
+    /// <summary>
+    /// Function code of the user interface requests.
+    /// </summary>
+    internal enum WatbusIfcSubfunctions : byte
+    {
+        UiSetup = 13,
+    }
+
+    /// <summary>
+    /// User interface operation that lists the pages of an interface set.
+    /// </summary>
+    internal enum UiPagesFunctions : byte
+    {
+        GetUiPageInfo = 8,
+    }
+
+    /// <summary>
+    /// User interface operations on menus.
+    /// </summary>
+    internal enum UiMenusFunctions : byte
+    {
+        GetMenuElements = 6,
+        GetMenuPageInfo = 9,
     }
 }

@@ -32,6 +32,8 @@ namespace Talvevan.EZZone.Watbus.Connection
         internal enum DecodeError
         {
             None,
+            Ok = None,
+            Success = None,
             UnhandledRepresentation,
             InvalidPacket,
             MemberReadError

@@ -14,7 +14,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         }
 
         /// <summary>
-        /// Get a value using default WatbusDTUnits read type and temperature units.
+        /// Get a value using the default value-only read type and temperature units.
         /// other methods exist to change these. This only exists for backwards compatibility.
         /// </summary>
         /// <param name="deviceType"></param>
@@ -25,8 +25,8 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="response"></param>
         internal void AsyncGet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, GetSetValueResponse response)
         {
-            // Forwards with WatbusDTUnits as the read type and native temperature units.
-            this.AsyncGet(deviceType, zoneId, classId, instanceId, memberId, eReadType.WatbusDTUnits, eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE, response);
+            // Forwards with the value-only read type and native temperature units.
+            this.AsyncGet(deviceType, zoneId, classId, instanceId, memberId, eReadType.eREAD_TYPE_VALUE_ONLY, eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE, response);
         }
 
         /// <summary>

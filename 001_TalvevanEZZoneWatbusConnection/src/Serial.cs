@@ -283,9 +283,8 @@ namespace Talvevan.EZZone.Watbus.Connection
             SendPacketInfo sendPacket = new SendPacketInfo();
             // For a byte[] this is just the length. An empty packet throws at packet[0] here.
             Int32 Size = Marshal.SizeOf(packet[0]) * packet.Length;
-            // This buffer is freed in TokenObtained, UpCall or FreeSendPacketInfo once the frame
-            // is finished.
-            sendPacket.aduFrame = Marshal.AllocHGlobal(Size);
+            // The constructor's 512-byte buffer is freed in TokenObtained, UpCall or
+            // FreeSendPacketInfo once the frame is finished.
             Marshal.Copy(packet, 0, sendPacket.aduFrame, Size);
 
             if (frameType == WatbusLinkFrameType.Broadcast) 
@@ -353,7 +352,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
         internal override void FreeSendPacketInfo(SendPacketInfo sendPacketInfo)
         {
-            Marshal.FreeHGlobal(sendPacketInfo.aduFrame);
+            sendPacketInfo.Dispose();
         }
 
 
@@ -713,7 +712,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 if (packetLastSent != null && !packetLastSent.expectingReply)
                 {
                     //              stop tracking if no reply is expected
-                    Marshal.FreeHGlobal(packetLastSent.aduFrame);
+                    packetLastSent.Dispose();
                     packetLastSent = null;
                 }
                 else if (packetLastSent != null)
@@ -819,7 +818,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     if (packetLastSent.targetAddress == source)
                     {
                         packetReceived.packetId = packetLastSent.packetId;
-                        Marshal.FreeHGlobal(packetLastSent.aduFrame);
+                        packetLastSent.Dispose();
                         packetLastSent = null;
                     }
                     else
@@ -842,7 +841,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     if (packetLastSent.timesSent >= packetLastSent.maxTries)
                     {
                         packetReceived.packetId = packetLastSent.packetId;
-                        Marshal.FreeHGlobal(packetLastSent.aduFrame);
+                        packetLastSent.Dispose();
                         packetLastSent = null;
                     }
                     else

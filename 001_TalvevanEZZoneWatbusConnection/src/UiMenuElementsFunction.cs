@@ -87,7 +87,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                                 status.Status = CallbackStatus.CompletedSuccessfully;
                                 // Each element is a type byte followed by class, member and
                                 // instance bytes; only the Cmi representation is decoded.
-                                if (packet[offset++] == (byte) DataRepresentationTypes.Cmi)
+                                if (packet[offset++] == (byte) DataRepresentation.ParameterReference)
                                 {
                                     cmi.ClassId = packet[offset++];
                                     cmi.MemberId = packet[offset++];
@@ -126,7 +126,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 else
                 {
                     status.Status = CallbackStatus.CompletedException;
-                    if (fn >= (byte) WatbusFunctions.ExcepionResponse)
+                    if (fn >= (byte) BaseFunction.EXCEPTION_RESPONSE)
                     {
                         status.Message = string.Format("Exception response in {0}, code: {1}",
                                                        "ProcessGetMenuElementsResponse", fn);

@@ -143,7 +143,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             }
         }
 
-		public override InterfaceType BusInterfaceType { get { return Connection.InterfaceType.Usb; } }
+		public override InterfaceType BusInterfaceType { get { return InterfaceType.Usb; } }
 
         public override string BusLocation
         {

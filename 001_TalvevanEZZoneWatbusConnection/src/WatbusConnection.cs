@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Linq;
+using ExtendedObjectPool;
 
 namespace Talvevan.EZZone.Watbus.Connection
 {
@@ -2387,7 +2388,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="Response">Callback function to call when the operation completes.</param>
         public void GetValue(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, eTemperatureUnits temperatureUnits, GetAllAttributesResponse Response)
         {
-            getValue.AsyncGet(deviceType, zoneId, classId, instanceId, memberId, eReadType.eREAD_TYPE_VALUE_WITH_ALL_ATTRIBUTES, temperatureUnits, Response);
+            getValue.AsyncGet(deviceType, zoneId, classId, instanceId, memberId, eReadType.eREAD_TYPE_VALUE_AND_ATTRIBUTES, temperatureUnits, Response);
         }
 
         /// <summary>
