@@ -390,7 +390,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Events
         /// <summary>
         /// Container
         /// </summary>
-        public Microsoft.Practices.Unity.IUnityContainer Container { get; private set; }
+        public IUnityContainer Container { get; private set; }
         /// <summary>
         /// ModbusVisible
         /// </summary>
@@ -470,7 +470,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Events
         /// <param name="cipVisible"></param>
         /// <param name="profibusVisible"></param>
         /// <param name="numberOfMembersAllowed"></param>
-        public NetworkEventPayload(IEZSystem system, IDevice device, Microsoft.Practices.Unity.IUnityContainer container, bool modbusVisible, bool cipVisible, bool profibusVisible, int numberOfMembersAllowed)
+        public NetworkEventPayload(IEZSystem system, IDevice device, IUnityContainer container, bool modbusVisible, bool cipVisible, bool profibusVisible, int numberOfMembersAllowed)
         {
             // State keeps its default, and DataMapNumber and Index stay 0. ModbusEnabled and
             // EtherNetIPEnabled stay false, because the Visible flags set here are separate
@@ -490,7 +490,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Events
         /// <param name="device"></param>
         /// <param name="container"></param>
         /// <param name="dataMapNumber"></param>
-        public NetworkEventPayload(IEZSystem system, IDevice device, Microsoft.Practices.Unity.IUnityContainer container, int dataMapNumber)
+        public NetworkEventPayload(IEZSystem system, IDevice device, IUnityContainer container, int dataMapNumber)
         {
             // Only the data map number is added to the system, device and container. The Visible
             // and Enabled flags all stay false.
@@ -507,7 +507,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Events
         /// <param name="container"></param>
         /// <param name="modbusEnabled"></param>
         /// <param name="etherNetIPEnabled"></param>
-        public NetworkEventPayload(IEZSystem system, IDevice device, Microsoft.Practices.Unity.IUnityContainer container, bool modbusEnabled, bool etherNetIPEnabled)
+        public NetworkEventPayload(IEZSystem system, IDevice device, IUnityContainer container, bool modbusEnabled, bool etherNetIPEnabled)
         {
             // This differs from the Visible form only by argument count: two bools here, three
             // bools and an int there. A misplaced argument therefore picks a different overload
@@ -537,7 +537,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Events
         /// NetworkEventPayload
         /// </summary>
         /// <param name="container"></param>
-        public NetworkEventPayload(Microsoft.Practices.Unity.IUnityContainer container)
+        public NetworkEventPayload(IUnityContainer container)
         {
             // Only Container is set, and EZSystem and Device stay null.
             Container = container;

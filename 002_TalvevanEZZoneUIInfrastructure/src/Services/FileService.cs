@@ -715,7 +715,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
       switch (member.Type)
       {
-        case MemberType.Flt:
+        case MemberType.CMI:
           return string.Format("{0,-4} {1,-24} {2,-8} {3,-45}  {4,-32} {5,-32} {6,-32} {7,-8} {8,-8}\r\n",
               importValues.Zone,
               strClass,
@@ -728,8 +728,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
               importValues.FileValue.Equals(member.ValueAsCmi.ToString()) ? "" : "!!!!"
               );
 
-        case MemberType.IntOrdEnum:
-        case MemberType.BitEnum:
+        case MemberType.Enum:
+        case MemberType.Indirect:
           return string.Format("{0,-4} {1,-24} {2,-8} {3,-45}  {4,-32} {5,-32} {6,-32} {7,-8} {8,-8}\r\n",
               importValues.Zone,
               strClass,
@@ -742,7 +742,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
               importValues.FileValue.Equals(member.ValueAsEnum.ToString()) ? "" : "!!!!"
               );
 
-        case MemberType.Int16:
+        case MemberType.ListOfNumbers:
           return string.Format("{0,-4} {1,-24} {2,-8} {3,-45}  {4,-32} {5,-32} {6,-32} {7,-8} {8,-8}\r\n",
               importValues.Zone,
               strClass,
@@ -750,13 +750,13 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
               strMember,
               importValues.InitialValue,
               importValues.FileValue,
-              member.ValueAsListOfNumbers,
+              string.Join(",", member.ValueAsListOfNumbers),
               importValues.InitialValue.Equals(importValues.FileValue) ? "" : "****",
-              importValues.FileValue.Equals(member.ValueAsListOfNumbers.ToString()) ? "" : "!!!!"
+              importValues.FileValue.Equals(string.Join(",", member.ValueAsListOfNumbers)) ? "" : "!!!!"
               );
 
 
-        case MemberType.Int32:
+        case MemberType.Value:
           var valueToBeDisplayed = NumberFormatter.FormatValueToString(member.ValueAsRawNumber, member.DisplayResolution);
           return string.Format("{0,-4} {1,-24} {2,-8} {3,-45}  {4,-32} {5,-32} {6,-32} {7,-8} {8,-8}\r\n",
               importValues.Zone,
@@ -770,7 +770,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
               importValues.FileValue.Equals(valueToBeDisplayed) ? "" : "!!!!"
               );
 
-        case MemberType.Binary:
+        case MemberType.String:
           return string.Format("{0,-4} {1,-24} {2,-8} {3,-45}  {4,-32} {5,-32} {6,-32} {7,-8} {8,-8}\r\n",
               importValues.Zone,
               strClass,

@@ -462,6 +462,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
                 Invoker.Invoke(() =>
                 {
+                    EventAggregator.GetEvent<SelectImportZoneDataEvent>().Unsubscribe(this.ContinueLoadOfflineSystem);
                     EventAggregator.GetEvent<MessageEvent>().Publish(payload);
                 });
             }

@@ -254,7 +254,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services {
         // shown.
         if (Talvevan.EZZone.Model.Model.Logger != null)
         {
-          Talvevan.EZZone.Model.Model.Logger.Log(String.Format("**** ResourceManager.LoadTranslationsForCulture() Exception: {0} \nConnection String: {1} ****", ex.Message.ToString(), sql.ConnString), Talvevan.EZZone.Model.LoggerCategory.EXCEPTION);
+          Talvevan.EZZone.Model.Model.Logger.Log(String.Format("**** ResourceManager.LoadTranslationsForCulture() Exception: {0} \nConnection String: {1} ****", ex.Message.ToString(), sql.ConnString), Talvevan.EZZone.Model.LoggerCategory.Exception);
           // A missing LocalDB is recognized by the SqlClient connection error text.
           if (ex.Message.ToString().Contains("A network-related or instance-specific error occurred while establishing a connection to SQL"))
           {

@@ -534,9 +534,9 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
             this.EZSystem = systemToExport;
 
-            // When an existing file is used, the location must already be set on
-            // EZSystem.ExportFileLocation, because the file dialog is skipped.
-            if (!useExistingFile)
+            // When an existing file is used, the location set on EZSystem.ExportFileLocation is
+            // taken without the file dialog; without a location the dialog asks for one.
+            if (!useExistingFile || string.IsNullOrEmpty(this.EZSystem.ExportFileLocation))
             {
                 bool saveFile = this.FileService.ExportSystemFileLocation(this.EZSystem, useExistingFile);
                 if (!saveFile)
@@ -714,6 +714,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                                                         MessageType.Error,
                                                         this.ResourceManager.GetValue("eTEXT_ERROR"),
                                                         this.ResourceManager.GetValue("eTEXT_ERROR_OPENING_SYSTEM_IMAGE"));
+                this.Invoker.Invoke(() => this.EventAggregator.GetEvent<SelectImportZoneDataEvent>().Unsubscribe(this.ContinueImportSystemImage));
                 this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
             }
         }
@@ -1103,7 +1104,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     }
                     else if (attribute.ClassId == 36 || attribute.ClassId == 92 ||
                             (attribute.ClassId == 70 && attribute.MemberId > 6 &&
-                            ((OnlineEZSystem)this.EZSystem).CommsInterface == InterfaceType.Copper))
+                            ((OnlineEZSystem)this.EZSystem).CommsInterface == InterfaceType.Ethernet))
                     {
                         // These attributes are counted as loaded but never written. This keeps
                         // TotalFeaturesLoaded equal to totalFeaturesToLoad at the end. Class 70
@@ -1790,7 +1791,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         /// <param name="statusInfo">The statusInfo<see cref="CallbackStatusInfo"/></param>
         private void LoadProfileCallback(CallbackStatusInfo statusInfo)
         {
-            if (statusInfo.Status == CallbackStatus.Normal)
+            if (statusInfo.Status == CallbackStatus.CompletedSuccessfully)
             {
                 return;
             }
@@ -1804,7 +1805,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         /// <param name="statusInfo">The statusInfo<see cref="CallbackStatusInfo"/></param>
         private void LoadProfileStepsCallback(CallbackStatusInfo statusInfo)
         {
-            if (statusInfo.Status == CallbackStatus.Normal)
+            if (statusInfo.Status == CallbackStatus.CompletedSuccessfully)
             {
                 return;
             }
@@ -1921,14 +1922,14 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     break;
 
                 case MemberType.ListOfNumbers:
-                    reportItem.InitialValue = member.ValueAsListOfNumbers.ToString();
-                    reportItem.FileValue = attributes.ValueAsListOfNumbers.ToString();
+                    reportItem.InitialValue = string.Join(",", member.ValueAsListOfNumbers);
+                    reportItem.FileValue = string.Join(",", attributes.ValueAsListOfNumbers);
                     member.ValueAsListOfNumbers = attributes.ValueAsListOfNumbers;
                     break;
 
                 case MemberType.Value:
                     reportItem.InitialValue = NumberFormatter.FormatValueToString(member.ValueAsRawNumber, member.DisplayResolution);
-                    if (attributes.Representation == DataRepresentation.Float)
+                    if (attributes.Representation == DataRepresentation.FloatingPoint)
                     {
                         reportItem.FileValue = NumberFormatter.FormatValueToString(attributes.ValueAsFloat, member.DisplayResolution);
                         member.ValueAsRawNumber = attributes.ValueAsFloat;

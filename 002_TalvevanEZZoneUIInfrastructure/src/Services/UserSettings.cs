@@ -91,7 +91,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 if (value != saveXMLFormat)
                 {
                     saveXMLFormat = value;
-                    RaisePropertyChanged("SaveInXMLFormat");
+                    RaisePropertyChanged("SaveXMLFormat");
                 }
             }
         }

@@ -20,7 +20,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.TemplateSelectors
                 {
                     return StringTemplate;
                 }
-                if (member.Type == MemberType.Number)
+                if (member.Type == MemberType.Value)
                 {
                     return NumberTemplate;
                 }

@@ -646,7 +646,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
                 if (choices == null || choices.Count == 0)
                 {
                     choices = new List<ChoiceViewModel>();
-                    if (member.Type == MemberType.Range)
+                    if (member.Type == MemberType.Indirect)
                     {
                         // A Range member gets one choice per integer from the minimum to the
                         // maximum, inclusive. The minimum goes through Convert.ToInt32, which
@@ -916,7 +916,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
             // Types not listed keep their defaults, including a MinViewWidth of 0.
             switch (member.Type)
             {
-                case MemberType.Float:
+                case MemberType.Value:
                     {
                         this.valueAsNumber = FormatValue(member.ValueAsNumber);
                         MinViewWidth = 120;
@@ -934,19 +934,19 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
                         MinViewWidth = 130;
                         break;
                     }
-                case MemberType.Enumerated:
+                case MemberType.Enum:
                     {
                         this.valueAsEnum = member.ValueAsEnum;
                         MinViewWidth = 100;
                         break;
                     }
-                case MemberType.Range:
+                case MemberType.Indirect:
                     {
                         this.valueAsEnum = member.ValueAsEnum;
                         MinViewWidth = 100;
                         break;
                     }
-                case MemberType.Cmi:
+                case MemberType.CMI:
                     {
                         this.cmiClassId = member.ValueAsCmi.ClassId;
                         this.cmiInstanceId = member.ValueAsCmi.InstanceId;
