@@ -77,11 +77,14 @@ namespace Talvevan.EZZone.Watbus.Connection
         statusInfo.Message = "Time out";
       }
 
-      DeviceFunctionsResponse responseCallback = (DeviceFunctionsResponse)originalRequest.ResponseHandler;
-      // A throwing callback is logged, and this method still returns normally.
+      // DiscoverFunctions registers its DiscoverFunctionsResponse under the same function and
+      // subfunction. A throwing callback is logged, and this method still returns normally.
       try
       {
-        responseCallback(deviceType, zoneId, functionList, statusInfo);
+        if (originalRequest.ResponseHandler is DiscoverFunctionsResponse)
+          ((DiscoverFunctionsResponse)originalRequest.ResponseHandler)(functionList, statusInfo);
+        else
+          ((DeviceFunctionsResponse)originalRequest.ResponseHandler)(deviceType, zoneId, functionList, statusInfo);
       }
       catch (Exception ex)
       {

@@ -245,6 +245,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                         for (int i = 0; i < numberOfMembers; i++)
                         {
                             WatbusAttributes memberAttributes = attributesPool.Get();
+                            decodeError = DecodeError.None;
                             try
                             {
                                 memberAttributes.ClassId = packet[currentIndex++];

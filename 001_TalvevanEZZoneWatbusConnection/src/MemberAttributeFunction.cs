@@ -292,11 +292,12 @@ namespace Talvevan.EZZone.Watbus.Connection
             }
 
             // Call the delegate to respond to the request
-            GetAllAttributesResponse theDelegate = (GetAllAttributesResponse)originalRequest.ResponseHandler;
-            // Handler exceptions are caught so the pool returns below always run.
+            DiscoverAttributeResponse theDelegate = (DiscoverAttributeResponse)originalRequest.ResponseHandler;
+            // Handler exceptions are caught so the pool returns below always run. The reply does
+            // not name the attribute asked for, so 0 is passed for it.
             try
             {
-                theDelegate(memberAttributes, callbackStatus);
+                theDelegate((AttributeId)0, memberAttributes, callbackStatus);
             }
             catch (Exception ex)
             {

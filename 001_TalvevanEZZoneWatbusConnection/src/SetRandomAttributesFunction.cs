@@ -158,6 +158,76 @@ namespace Talvevan.EZZone.Watbus.Connection
                 , buffer, connection.RegisterCallback(watbusRepresentation, subChannel, response));
         }
 
+        /// <summary>
+        /// Decodes the reply: function, item count, then per item its class, member and instance
+        /// followed by the value as the device keeps it, or 0xFF where the item was not set. The
+        /// callback gets the items that were not set.
+        /// </summary>
+        internal void ProcessResponse(int packetLength, byte[] packet, ResponseData originalRequest, bool timeout)
+        {
+            CallbackStatusInfo callbackStatus = callbackStatusPool.Get();
+            List<Cmi> listOfErrors = new List<Cmi>();
+            callbackStatus.Status = CallbackStatus.CompletedSuccessfully;
+            callbackStatus.Message = null;
+
+            if (!timeout)
+            {
+                byte ackFunction = packet[1];
+                if (ackFunction != originalRequest.WatbusFunction)
+                {
+                    callbackStatus.Status = CallbackStatus.CompletedException;
+                    if (ackFunction >= EXCEPTION_RESPONSE)
+                        callbackStatus.Message = string.Format("Exception response in ProcessSetRandomValuesResponse, code: {0}", ackFunction);
+                    else
+                        callbackStatus.Message = string.Format("Unexpected Function code: got: {0}, expected: {1}", ackFunction, originalRequest.WatbusFunction);
+                }
+                else if (packetLength < 3)
+                {
+                    callbackStatus.Status = CallbackStatus.CompletedException;
+                    callbackStatus.Message = string.Format("Incorrect packet size in ProcessSetRandomValuesResponse, got:{0}, need at least 3", packetLength);
+                }
+                else
+                {
+                    WatbusAttributes attributes = attributesPool.Get();
+                    int currentIndex = 3;
+                    for (int i = 0; i < packet[2] && callbackStatus.Status == CallbackStatus.CompletedSuccessfully; i++)
+                    {
+                        Cmi cmi = new Cmi(packet[currentIndex], packet[currentIndex + 1], packet[currentIndex + 2]);
+                        currentIndex += 3;
+                        DecodeError decodeError = DecodeMemberValue(packet, ref currentIndex, ref attributes);
+                        if (decodeError == DecodeError.MemberReadError)
+                        {
+                            listOfErrors.Add(cmi);
+                        }
+                        else if (decodeError != DecodeError.None)
+                        {
+                            callbackStatus.Status = CallbackStatus.CompletedException;
+                            callbackStatus.Message = string.Format("Invalid packet in ProcessSetRandomValuesResponse, got {0} bytes for {1}", packetLength, cmi);
+                        }
+                    }
+                    CleanupWatbusAttributes(attributes);
+                    attributesPool.Free(attributes);
+                }
+            }
+            else
+            {
+                callbackStatus.Status = CallbackStatus.Incomplete;
+                callbackStatus.Message = "Time out";
+            }
+
+            SetRandomValuesResponse responseCallback = (SetRandomValuesResponse)originalRequest.ResponseHandler;
+            // Callback exceptions are logged only, so the status still goes back to the pool.
+            try
+            {
+                responseCallback(listOfErrors, callbackStatus);
+            }
+            catch (Exception ex)
+            {
+                DebugException(ex);
+            }
+            callbackStatusPool.Free(callbackStatus);
+        }
+
         #endregion
     }
 }

@@ -79,12 +79,12 @@ namespace Talvevan.EZZone.Watbus.Connection
                         int expectedSize = packet[6]*4 + 7;
                         if (packetLength == expectedSize)
                         {
-                            Cmi cmi = new Cmi();
                             int numberOfElements = packet[6];
                             int offset = 7;
+                            status.Status = CallbackStatus.CompletedSuccessfully;
                             for (int index = 0; index < numberOfElements; index++)
                             {
-                                status.Status = CallbackStatus.CompletedSuccessfully;
+                                Cmi cmi = new Cmi();
                                 // Each element is a type byte followed by class, member and
                                 // instance bytes; only the Cmi representation is decoded.
                                 if (packet[offset++] == (byte) DataRepresentation.ParameterReference)

@@ -65,13 +65,12 @@ namespace Talvevan.EZZone.Watbus.Connection
                     {
                         eventsDropped = packet[3];
                         pageId = packet[4];
-                        MenuStructure menu = new MenuStructure();
-
                         // Menu records begin directly after the header.
                         int offset = 6;
                         // Each menu element is minimally 5 bytes and a packet can have up to 255 menus
                         for (int i = 0; i < packet[5]; i++)
                         {
+                            MenuStructure menu = new MenuStructure();
                             // Need at least 5 more bytes or we have an offset problem and the packet has been processed incorrectly
                             if (offset + 4 >= packet.Length)
                             {

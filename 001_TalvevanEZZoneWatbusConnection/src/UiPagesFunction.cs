@@ -62,9 +62,9 @@ namespace Talvevan.EZZone.Watbus.Connection
                         int expectedSize = packet[4]*4 + 5;
                         if (packetLength == expectedSize)
                         {
-                            PageStructure pageInfo = new PageStructure();
                             for (int index = 0; index < packet[4]; index++)
                             {
+                                PageStructure pageInfo = new PageStructure();
                                 // Page records start right after the header: index 0 is at offset
                                 // 5, index 2 at offset 13.
                                 int offset = (index + 1) * 4 + 1;

@@ -444,9 +444,10 @@ namespace Talvevan.EZZone.Watbus.Connection
         }
         private void sGetValueResponse(WatbusAttributes memberAttributes, CallbackStatusInfo statusInfo)
         {
-            // Cleared and refilled so index 0 is always this reply.
+            // Cleared and refilled so index 0 is always this reply, a copy when it succeeded,
+            // since the sender hands the attributes back to its pool once this returns.
             sListOfAttributes.Clear();
-            sListOfAttributes.Add(memberAttributes);
+            sListOfAttributes.Add(statusInfo.Status == CallbackStatus.CompletedSuccessfully ? new WatbusAttributes(memberAttributes) : memberAttributes);
 
             syncStatus = statusInfo;
             semResponse.Set();
@@ -741,7 +742,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 classId = Members[i, 1];
                 memberId = Members[i, 2];
 
-                members.Add(new Cmi(instanceId, classId, memberId));
+                members.Add(new Cmi(classId, memberId, instanceId));
             }
 
             attributes = new List<AttributeId>(Attributes);
@@ -784,7 +785,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 classId = Members[i++];
                 memberId = Members[i++];
 
-                members.Add(new Cmi(instanceId, classId, memberId));
+                members.Add(new Cmi(classId, memberId, instanceId));
             }
 
             attributes = new List<AttributeId>(Attributes);
@@ -793,9 +794,9 @@ namespace Talvevan.EZZone.Watbus.Connection
         }
         private void sGetRandomAttributesResponse(List<WatbusAttributes> memberAttributes, CallbackStatusInfo statusInfo)
         {
-            // The reply list is copied, so later changes by its sender do not reach the batch
-            // results.
-            sListOfAttributes = memberAttributes.ToList();
+            // The reply list and its attributes are copied, since the sender hands the
+            // attributes back to its pool once this returns.
+            sListOfAttributes = memberAttributes.Select(a => new WatbusAttributes(a)).ToList();
 
             syncStatus = statusInfo;
             semResponse.Set();
@@ -2120,11 +2121,12 @@ namespace Talvevan.EZZone.Watbus.Connection
                 {
                     this.DeviceChanged(true);                                                    
                 }
-                else if (i < RESET_MAX_CHECKS)
+                // Probes until the device answers, and calls back once it has or on the last pass.
+                if (!this.resetDeviceOnline && i < RESET_MAX_CHECKS - 1)
                 {
-                    // Probe read of class 1, instance 1, member 1 with a callback that ignores the
-                    // result. Its only effect is that a timeout drops the zone from busPopulation
-                    // in ReceivedPacket.
+                    // Probe read of class 1, instance 1, member 1. Its answer sets
+                    // resetDeviceOnline, and a timeout drops the zone from busPopulation in
+                    // ReceivedPacket.
                     GetValue(this.resettingDeviceType, this.resettingZone, 1, 1, 1, VerifyDeviceExistence);
                 }
                 else
@@ -2658,13 +2660,13 @@ namespace Talvevan.EZZone.Watbus.Connection
         }
 
         /// <summary>
-        /// Does nothing, other than serve as an initial discovery for communications with the device.
+        /// Records whether the device answered the probe, which a reset in progress waits for.
         /// </summary>
         /// <param name="memberAttributes"></param>
         /// <param name="statusInfo"></param>
         private void VerifyDeviceExistence(WatbusAttributes memberAttributes, CallbackStatusInfo statusInfo)
         {
-            // Do nothing
+            resetDeviceOnline = statusInfo.Status == CallbackStatus.CompletedSuccessfully;
         }
 
         /// <summary>
@@ -3140,7 +3142,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             byte subFunction = response.WatbusSubFunction;
 
             // Routing uses the function and subfunction stored by RegisterCallback, not bytes from
-            // the reply. The pairs 3/19, 4/20 and 5/21 each share one handler. A function or
+            // the reply. The pairs 3/19, 4/20, 5/21, 9/25 and 10/26 each share their handling. A function or
             // subfunction with no case here gets no handler call, so its callback never runs. The
             // blocking wrappers wait without a timeout, so one waiting on such a callback would
             // not return. A new function registered through RegisterCallback needs its own case in
@@ -3194,7 +3196,23 @@ namespace Talvevan.EZZone.Watbus.Connection
                     break;
                 case 5:     // Get class
                 case 21:
-                    getAllMembers.ProcessResponse(deviceType, sourceZone, packetLength, packet, response, timeoutInduced);
+                    // GetClass registers the same function with a GetAllValueResponse.
+                    if (response.ResponseHandler is GetAllValueResponse)
+                    {
+                        getClasses.ProcessResponse(deviceType, sourceZone, packetLength, packet, response, timeoutInduced);
+                    }
+                    else
+                    {
+                        getAllMembers.ProcessResponse(deviceType, sourceZone, packetLength, packet, response, timeoutInduced);
+                    }
+                    break;
+                case 10:    // Set class, answered in the get class layout
+                case 26:
+                    getClasses.ProcessResponse(deviceType, sourceZone, packetLength, packet, response, timeoutInduced);
+                    break;
+                case 9:     // Set random
+                case 25:
+                    setRandomAttributes.ProcessResponse(packetLength, packet, response, timeoutInduced);
                     break;
                 case 13:    // User interface
 

@@ -85,6 +85,7 @@ namespace DeviceStandIn
             { 1, new[] { 4, 1, 2, 3 } },
             { 2, new[] { 7, 1, 2 } },
             { 3, new[] { 1, 11, 9 } },
+            { 4, new[] { 7 } },
         };
         #endregion
 
