@@ -34,7 +34,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
     private const string ProfileFileFilter = @"*.wpf";
     private const string EncryptedLogFileFilter = @"*.enc";
     private const string CSVFileFilter = @"*.csv";
-    private const string JpegFileFilter = @"*.jpg;*jpeg";
+    private const string JpegFileFilter = @"*.jpg;*.jpeg";
     private const string PngFileFilter = @"*.png";
     private const string GifFileFilter = @"*.gif";
     private const string BitmapFileFilter = @"*.bmp";

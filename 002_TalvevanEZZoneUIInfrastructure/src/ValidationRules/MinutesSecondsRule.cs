@@ -12,8 +12,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.ValidationRules
                 throw new ArgumentNullException("value");
 
             double timeValue = 0;
-            Double.TryParse(value.ToString(), out timeValue);
-            if (timeValue >= 0 && timeValue <= 59)
+            if (Double.TryParse(value.ToString(), out timeValue) && timeValue >= 0 && timeValue <= 59)
             {
                 return new ValidationResult(true, null);
             }

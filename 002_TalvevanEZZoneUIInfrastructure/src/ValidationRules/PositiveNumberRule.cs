@@ -12,8 +12,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.ValidationRules
                 throw new ArgumentNullException("value");
 
             var numberValue = 0.0;
-            Double.TryParse(value.ToString(), out numberValue);
-            if (numberValue >= 0)
+            if (Double.TryParse(value.ToString(), out numberValue) && numberValue >= 0)
             {
                 return new ValidationResult(true, null);
             }
