@@ -262,9 +262,6 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 }
                 else
                 {
-                    // Ending a run clears the file name as well. Any code that still needs the
-                    // name must read it before this setter is set to false.
-                    this.importFileName = null;
                     this.progressBarTimer.Elapsed -= new ElapsedEventHandler(this.UpdateProgressBar);
                     this.progressBarTimer.Stop();
                     this.progressBarTimer.Close();
@@ -909,6 +906,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                                                         this.ResourceManager.GetValue("eTEXT_IMPORT_ERRORS"),
                                                         errorMessage);
                 this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
+                this.importFileName = null;
             }
         }
 
@@ -1575,6 +1573,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                                                         this.ResourceManager.GetValue("eTEXT_IMPORT_ERRORS"),
                                                         message);
                     this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
+                    this.importFileName = null;
                 }
             }
         }
