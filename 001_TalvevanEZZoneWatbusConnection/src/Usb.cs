@@ -513,7 +513,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             {
                 if (DllLocation.Length > 0)
                 {
-                    if (!Kernel.GetProcAddress(pDll, "UsbLink_EnumerateAvailablePorts").ToString().Equals("0"))
+                    if (Kernel.GetProcAddress(pDll, "UsbLink_EnumerateAvailablePorts").ToString().Equals("0"))
                         pDll = Kernel.LoadLibrary(DllLocation + dllName);
                     USBEnumerate enumerateAvailablePorts = (USBEnumerate)Marshal.GetDelegateForFunctionPointer(Kernel.GetProcAddress(pDll, "UsbLink_EnumerateAvailablePorts"), typeof(USBEnumerate));
                     if (enumerateAvailablePorts != null)
@@ -529,7 +529,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             }
             catch
             {
-                return true;
+                return false;
             }
             return false;
         }
