@@ -143,6 +143,8 @@ namespace TalvevanEZZone.Tests
 
             Assert.True(closed.WaitOne(3000));
             Assert.Equal(new[] { "closing " + fixture.Location, "left 1", "closed" }, events);
+            // IsOpen answers false, also once the closing thread has let go of the link.
+            Assert.False(SpinWait.SpinUntil(() => connection.IsOpen(), 200));
         }
 
         [Fact]

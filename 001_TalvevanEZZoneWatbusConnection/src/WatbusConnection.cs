@@ -1367,6 +1367,9 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// close immediately, regardless of pending outbound messages.</param>
         private void closeBus(bool flush)
         {
+            // IsOpen reports the bus closed from here on, before connection is set to null below.
+            portClosed = true;
+
             // Close the Link Layer...
             try
             {
