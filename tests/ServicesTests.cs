@@ -14,6 +14,7 @@ using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Logging;
 using Talvevan.EZZone.Model;
 using Talvevan.EZZone.UI.Infrastructure.Events;
+using Talvevan.EZZone.UI.Infrastructure.Exceptions;
 using Talvevan.EZZone.UI.Infrastructure.Services;
 using Talvevan.EZZone.Watbus;
 using Talvevan.EZZone.Watbus.Connection;
@@ -69,10 +70,17 @@ namespace TalvevanEZZone.Tests
             this.fixture = fixture;
         }
 
+        /// <summary>
+        /// A location where nothing listens fails the scan and adds no system.
+        /// </summary>
         [Fact]
         public void ScanFindsTheControllersAndReportsCompletion()
         {
+            WatbusLocation silent = new WatbusLocation(InterfaceType.Ethernet, "127.0.0.1:1", "Ethernet", "Ethernet silent", "");
+            Assert.Throws<ModelServiceException>(() => fixture.ModelService.ScanForOnlineSystems(new List<WatbusLocation> { silent }));
+
             Assert.Equal(1, fixture.ScanCompletedCount);
+            Assert.Equal(new[] { fixture.Scanned }, fixture.ModelService.OnlineSystems);
             Assert.True(fixture.Scanned.IsConnected);
             Assert.Equal(new[] { 1, 2 }, fixture.Scanned.Devices.Select(d => d.Zone));
         }
@@ -226,7 +234,8 @@ namespace TalvevanEZZone.Tests
         }
 
         /// <summary>
-        /// A file that cannot be read gives the open error, and the next file opens once.
+        /// A file that cannot be read, or XML that holds no system image, gives the open error, and
+        /// the next file opens once.
         /// </summary>
         [Fact]
         public void OfflineFileThatIsNotASystemImageIsRefused()
@@ -236,21 +245,25 @@ namespace TalvevanEZZone.Tests
             List<string> messages = Messages(container);
             IModelService model = container.Resolve<IModelService>();
             string notAnImage = Path.Combine(Path.GetTempPath(), "ServicesTests note.wsi");
+            string recipe = Path.Combine(Path.GetTempPath(), "ServicesTests recipe.wsi");
             File.WriteAllText(notAnImage, "not a system image");
+            File.WriteAllText(recipe, "<Recipe><Step Name=\"Ramp\" /><Step Name=\"Soak\" /></Recipe>");
             File.WriteAllText(path, SystemFile);
             try
             {
                 model.LoadOfflineSystem(notAnImage);
-                Assert.Equal(new[] { "eTEXT_ERROR_OPENING_SYSTEM_IMAGE" }, messages);
+                model.LoadOfflineSystem(recipe);
+                Assert.Equal(new[] { "eTEXT_ERROR_OPENING_SYSTEM_IMAGE", "eTEXT_ERROR_OPENING_SYSTEM_IMAGE" }, messages);
                 Assert.Empty(model.OfflineSystems);
 
                 model.LoadOfflineSystem(path);
                 Assert.Single(model.OfflineSystems);
-                Assert.Single(messages);
+                Assert.Equal(2, messages.Count);
             }
             finally
             {
                 File.Delete(notAnImage);
+                File.Delete(recipe);
                 File.Delete(path);
             }
         }

@@ -7,6 +7,7 @@ namespace Talvevan.EZZone.Model
     using System.Xml.Serialization;
 
     using Talvevan.EZZone.Model.Utility;
+    using Talvevan.EZZone.UI.Infrastructure.Services;
     using Talvevan.EZZone.Watbus;
 
     /// <summary>
@@ -35,8 +36,16 @@ namespace Talvevan.EZZone.Model
         /// </summary>
         /// <param name="fileLocation">The file; its name without extension is the description.</param>
         /// <param name="config">The file's XML.</param>
+        /// <exception cref="InvalidDataException">The XML holds no system image: its File element
+        /// is of another type, or it has neither a File element nor a Device element.</exception>
         public OfflineEZSystem(string fileLocation, XDocument config)
         {
+            XElement file = config.Descendants("File").FirstOrDefault();
+            if (file == null ? !config.Descendants("Device").Any() : (string)file.Attribute("Type") != SystemImageService.SYSTEM_EXPORT)
+            {
+                throw new InvalidDataException(fileLocation + " holds no system image");
+            }
+
             this.config = config;
             this.Description = Path.GetFileNameWithoutExtension(fileLocation);
             this.ExportFileLocation = fileLocation;

@@ -1,6 +1,7 @@
 namespace Talvevan.EZZone.Model
 {
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
 
     using Talvevan.EZZone.Watbus;
@@ -29,15 +30,22 @@ namespace Talvevan.EZZone.Model
 
         /// <summary>
         /// Initializes a new instance of the <see cref="OnlineEZSystem"/> class and opens the
-        /// location; <see cref="EZSystemBase.IsConnected"/> is false when it could not be opened.
+        /// location.
         /// </summary>
         /// <param name="location">The bus location.</param>
+        /// <exception cref="IOException">The location could not be opened.</exception>
         public OnlineEZSystem(WatbusLocation location)
         {
             this.CommsInterface = location.Interface;
             this.CommsPort = location.Location;
             this.Description = location.Description;
-            this.Open(WatbusFactory.GetWatbusConnection(location));
+            IWatbusData bus = WatbusFactory.GetWatbusConnection(location);
+            if (bus == null)
+            {
+                throw new IOException("Unable to open " + location.Interface + " " + location.Location);
+            }
+
+            this.Open(bus);
         }
 
         #endregion Constructors
