@@ -531,9 +531,9 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
             this.EZSystem = systemToExport;
 
-            // When an existing file is used, the location set on EZSystem.ExportFileLocation is
-            // taken without the file dialog; without a location the dialog asks for one.
-            if (!useExistingFile || string.IsNullOrEmpty(this.EZSystem.ExportFileLocation))
+            // When an existing file is used, the location must already be set on
+            // EZSystem.ExportFileLocation, because the file dialog is skipped.
+            if (!useExistingFile)
             {
                 bool saveFile = this.FileService.ExportSystemFileLocation(this.EZSystem, useExistingFile);
                 if (!saveFile)
