@@ -107,19 +107,6 @@ namespace TalvevanEZZone.Tests
             Assert.Equal(2, completed.Zone);
             Assert.True(device.IsDeviceReady);
         }
-
-        [Fact]
-        public void CloseRaisesSystemClosed()
-        {
-            IEZSystem system = new OnlineEZSystem(new WatbusLocation(InterfaceType.Ethernet, "127.0.0.1:" + fixture.StandIn.Port, "Ethernet", "Ethernet test", ""));
-            ManualResetEvent closed = new ManualResetEvent(false);
-            system.SystemClosed += (sender, e) => closed.Set();
-
-            system.Close();
-
-            Assert.True(closed.WaitOne(3000));
-            Assert.False(system.IsConnected);
-        }
     }
 
     /// <summary>

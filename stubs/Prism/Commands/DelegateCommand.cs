@@ -38,9 +38,13 @@ namespace Microsoft.Practices.Prism.Commands
         }
 
         /// <summary>
-        /// Raised by <see cref="RaiseCanExecuteChanged"/>.
+        /// Never raised: nothing asks a command to tell its users that its answer changed.
         /// </summary>
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { }
+            remove { }
+        }
 
         /// <summary>
         /// Tells whether the command can execute with the parameter.
@@ -59,18 +63,6 @@ namespace Microsoft.Practices.Prism.Commands
         public void Execute(object parameter)
         {
             this.executeMethod((T)parameter);
-        }
-
-        /// <summary>
-        /// Tells the command's users that <see cref="CanExecute"/> may give another answer.
-        /// </summary>
-        public void RaiseCanExecuteChanged()
-        {
-            EventHandler handler = this.CanExecuteChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
         }
     }
 

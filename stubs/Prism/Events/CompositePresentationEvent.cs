@@ -126,9 +126,6 @@ namespace Microsoft.Practices.Prism.Events
                             action(payload);
                         }
                         break;
-                    case ThreadOption.BackgroundThread:
-                        ThreadPool.QueueUserWorkItem(state => action((TPayload)state), payload);
-                        break;
                     default:
                         action(payload);
                         break;

@@ -9,8 +9,6 @@ namespace Microsoft.Practices.Prism.Events
         /// <summary>On the thread that publishes the event.</summary>
         PublisherThread,
         /// <summary>Through the synchronization context that was current when the event was made.</summary>
-        UIThread,
-        /// <summary>On a thread-pool thread.</summary>
-        BackgroundThread
+        UIThread
     }
 }
