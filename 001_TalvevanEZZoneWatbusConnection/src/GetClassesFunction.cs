@@ -93,9 +93,13 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             if (CallbackStatus.CompletedSuccessfully == statusInfo.Status)
             {
-                // A new dictionary is built because ProcessResponse clears allMembers once this
-                // handler returns.
-                myWatbusAttributes = new Dictionary<int, WatbusAttributes>(memberCollection);
+                // A new dictionary of copies is built because ProcessResponse clears allMembers and
+                // returns its attributes to the pool once this handler returns.
+                myWatbusAttributes = new Dictionary<int, WatbusAttributes>();
+                foreach (KeyValuePair<int, WatbusAttributes> member in memberCollection)
+                {
+                    myWatbusAttributes.Add(member.Key, new WatbusAttributes(member.Value));
+                }
             }
             // Tell the sync request process that we're done
             waitForCompletion.Set();
