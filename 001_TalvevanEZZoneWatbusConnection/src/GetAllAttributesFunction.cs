@@ -179,11 +179,11 @@ namespace Talvevan.EZZone.Watbus.Connection
 							// representation, a count, then that many one-byte entries.
 							if (dr == DataRepresentation.EnumeratedList)
 							{
-								// Short data throws here instead of reporting through the
-								// callback, so the callback is not called.
-								if (nextPosition + 1 >= packet.Length)
-									throw new ArgumentOutOfRangeException("nextPosition", "Received packet does not contain enough data to be a full EnumeratedList.");
-								if ((int)dr != packet[nextPosition])
+								// Short data is reported as an invalid packet through the
+								// callback.
+								if (nextPosition + 1 >= packetLength)
+									decodeError = DecodeError.InvalidPacket;
+								else if ((int)dr != packet[nextPosition])
 								{
 									decodeError = DecodeError.InvalidPacket;
 								}
@@ -193,10 +193,10 @@ namespace Talvevan.EZZone.Watbus.Connection
 									nextPosition++;
 									int sizeOfList = packet[nextPosition++];
 									// For example, a count of 3 needs 3 bytes after the count
-									// byte.
-									if (nextPosition + sizeOfList > packet.Length)
-										throw new ArgumentOutOfRangeException("size", "Incorrect Enumerated List Size of " + sizeOfList + ", the actual Enumerated List Size is " + (packet.Length - nextPosition));
-									for (int i = 0; i < sizeOfList; i++)
+									// byte; fewer make the packet invalid and no entry is read.
+									if (nextPosition + sizeOfList > packetLength)
+										decodeError = DecodeError.InvalidPacket;
+									for (int i = 0; i < sizeOfList && decodeError == DecodeError.Success; i++)
 									{
 										listOfInts.Add(packet[nextPosition++]);
 									}
@@ -207,9 +207,9 @@ namespace Talvevan.EZZone.Watbus.Connection
 							{
 								// Wide lists use the same header as enumerated lists but have two
 								// big-endian bytes per entry.
-								if (nextPosition + 1 >= packet.Length)
-									throw new ArgumentOutOfRangeException("nextPosition", "Received packet does not contain enough data to be a full WideEnumerationList.");
-								if ((int)dr != packet[nextPosition])
+								if (nextPosition + 1 >= packetLength)
+									decodeError = DecodeError.InvalidPacket;
+								else if ((int)dr != packet[nextPosition])
 								{
 									decodeError = DecodeError.InvalidPacket;
 								}
@@ -219,10 +219,10 @@ namespace Talvevan.EZZone.Watbus.Connection
 									nextPosition++;
 									int sizeOfList = packet[nextPosition++];
                   // For example, a count of 3 needs 6 bytes after the count byte. Bytes 0x01 and
-                  // 0x02 give the entry 258.
-                  if (nextPosition + (sizeOfList * 2) > packet.Length)
-                    throw new ArgumentOutOfRangeException("size", "Incorrect Wide Enumeration List Size of " + sizeOfList * 2 + ", the actual Wide Enumeration List Size is " + (packet.Length - nextPosition));
-									for (int i = 0; i < sizeOfList; i++)
+                  // 0x02 give the entry 258. Fewer bytes make the packet invalid.
+                  if (nextPosition + (sizeOfList * 2) > packetLength)
+                    decodeError = DecodeError.InvalidPacket;
+									for (int i = 0; i < sizeOfList && decodeError == DecodeError.Success; i++)
 									{
 										listOfInts.Add((packet[nextPosition] * 256) + packet[nextPosition + 1]);
                     nextPosition += 2;

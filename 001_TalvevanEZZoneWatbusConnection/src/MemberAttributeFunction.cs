@@ -181,14 +181,14 @@ namespace Talvevan.EZZone.Watbus.Connection
                             {                                
                                 // At least the repeated representation byte and the count byte
                                 // must be present.
-                                if (nextPosition + 1 >= packet.Length)
+                                if (nextPosition + 1 >= packetLength)
                                 {
-                                    throw new ArgumentOutOfRangeException("nextPosition", "Received packet does not contain enough data to be a full EnumeratedList.");
+                                    decodeError = DecodeError.InvalidPacket;
                                 }
 
-                                // A mismatched repeated byte is reported through the status, not
-                                // thrown.
-                                if ((int)representation != packet[nextPosition])
+                                // A mismatched repeated byte is reported through the status, as is
+                                // short data.
+                                else if ((int)representation != packet[nextPosition])
                                 {
                                     decodeError = DecodeError.InvalidPacket;
                                 }
@@ -197,14 +197,14 @@ namespace Talvevan.EZZone.Watbus.Connection
                                     List<int> EnumerationList = BaseFunction.intListPool.Get();                                    
                                     nextPosition++;                                                                       
                                     int EnumListSize = packet[nextPosition++];
-                                    // This throw and those above leave ProcessResponse before the
-                                    // handler is called.
-                                    if (nextPosition + EnumListSize > packet.Length)
+                                    // Fewer entries than the count make the packet invalid, and
+                                    // none is read.
+                                    if (nextPosition + EnumListSize > packetLength)
                                     {
-                                        throw new ArgumentOutOfRangeException("size", String.Concat("Incorrect Enumerated List Size of ", EnumListSize, ", the actual Enumerated List Size is ", packet.Length - nextPosition));
+                                        decodeError = DecodeError.InvalidPacket;
                                     } 
 
-                                    for(int counter = 0; counter < EnumListSize; counter ++)
+                                    for(int counter = 0; counter < EnumListSize && decodeError == DecodeError.Ok; counter ++)
                                     {
                                         EnumerationList.Add((int)packet[nextPosition++]);
                                     }
@@ -213,12 +213,12 @@ namespace Talvevan.EZZone.Watbus.Connection
                             }
                             else if (representation == DataRepresentation.WideEnumerationList)
                             {                                
-                                if (nextPosition + 1 >= packet.Length)
+                                if (nextPosition + 1 >= packetLength)
                                 {
-                                    throw new ArgumentOutOfRangeException("nextPosition", "Received packet does not contain enough data to be a full WideEnumerationList.");
+                                    decodeError = DecodeError.InvalidPacket;
                                 }
 
-                                if ((int)representation != packet[nextPosition])
+                                else if ((int)representation != packet[nextPosition])
                                 {
                                     decodeError = DecodeError.InvalidPacket;
                                 }
@@ -229,12 +229,12 @@ namespace Talvevan.EZZone.Watbus.Connection
                                     // Entries are two bytes, big-endian: count 2 with 0x00 0x05
                                     // 0x01 0x00 gives [5, 256].
                                     int EnumListSize = packet[nextPosition++];
-                                    if (nextPosition + (EnumListSize*2) > packet.Length)
+                                    if (nextPosition + (EnumListSize*2) > packetLength)
                                     {
-                                        throw new ArgumentOutOfRangeException("size", String.Concat("Incorrect Wide Enumeration List Size of ", (EnumListSize*2), ", the actual Wide Enumeration List Size is ", packet.Length - nextPosition));
+                                        decodeError = DecodeError.InvalidPacket;
                                     }
 
-                                    for (int counter = 0; counter < EnumListSize; counter++)
+                                    for (int counter = 0; counter < EnumListSize && decodeError == DecodeError.Ok; counter++)
                                     {
                                         EnumerationList.Add((packet[nextPosition] << 8) + packet[nextPosition + 1]);
                                         nextPosition += 2;
