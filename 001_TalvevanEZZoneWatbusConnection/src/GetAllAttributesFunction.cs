@@ -235,7 +235,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             if (decodeError == DecodeError.UnhandledRepresentation)
             {
               statusInfo.Status = CallbackStatus.CompletedException;
-              statusInfo.Message = string.Format("Unhandled data representation in ProcessGetAllAttributesResponse, got:{0} for C:{1}, M:{2}, I{3}", packet[6], watbusAttr.ClassId, watbusAttr.MemberId, watbusAttr.Instance);
+              statusInfo.Message = string.Format("Unhandled data representation in ProcessGetAllAttributesResponse, got:{0} for C:{1}, M:{2}, I{3}", (byte)watbusAttr.Representation, watbusAttr.ClassId, watbusAttr.MemberId, watbusAttr.Instance);
             }
             else if (decodeError == DecodeError.InvalidPacket)
             {

@@ -157,7 +157,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                             {
                                 callbackStatus.Status = CallbackStatus.CompletedException;
                                 callbackStatus.Message = String.Format("Unhandled data representation in ProcessGetAllValueResponse, got:{0} for C:{1}, M:{2}, I{3}"
-                                    , packet[6], memberAttributes.ClassId, memberAttributes.MemberId, memberAttributes.Instance);
+                                    , (byte)memberAttributes.Representation, memberAttributes.ClassId, memberAttributes.MemberId, memberAttributes.Instance);
                                 // Stops at the first bad member. Members already decoded are still
                                 // passed to the handler with the exception status.
                                 break;

@@ -250,7 +250,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                         {
                             callbackStatus.Status = CallbackStatus.CompletedException;
                             callbackStatus.Message = String.Format("Unhandled data representation in ProcessGetAllAttributesResponse, got:{0} for C:{1}, M:{2}, I{3}"
-                                , packet[6], memberAttributes.ClassId, memberAttributes.MemberId, memberAttributes.Instance);
+                                , (byte)memberAttributes.Representation, memberAttributes.ClassId, memberAttributes.MemberId, memberAttributes.Instance);
                         }
                         else if (decodeError == DecodeError.InvalidPacket)
                         {
