@@ -253,6 +253,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                         List<int> bytes = intListPool.Get();
                         if (nextPosition + (num_chars) > packet.Length)
                         {
+                            intListPool.Free(bytes);
                             return DecodeError.InvalidPacket;
                         }
                         else
@@ -282,6 +283,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                         // bytes after the count byte. Bytes 0x00 0x0A give 10.
                         if (nextPosition + (numInts * 2) > packet.Length)
                         {
+                            intListPool.Free(ints);
                             return DecodeError.InvalidPacket;
                         }
                         else
