@@ -90,6 +90,9 @@ namespace Talvevan.EZZone.Watbus.Connection
       {
         DebugException(ex);
       }
+
+      // return the status to the pool
+      BaseFunction.callbackStatusPool.Free(statusInfo);
     }
   }
 }
