@@ -67,18 +67,21 @@ namespace Talvevan.EZZone.Watbus.Connection
                         pageId = packet[4];
                         // Menu records begin directly after the header.
                         int offset = 6;
+                        status.Status = CallbackStatus.CompletedSuccessfully;
                         // Each menu element is minimally 5 bytes and a packet can have up to 255 menus
                         for (int i = 0; i < packet[5]; i++)
                         {
                             MenuStructure menu = new MenuStructure();
                             // Need at least 5 more bytes or we have an offset problem and the packet has been processed incorrectly
-                            if (offset + 4 >= packet.Length)
+                            if (offset + 4 >= packetLength)
                             {
-                                // A truncated record throws out of ProcessResponse here, unlike
-                                // the header checks, which set a status message.
-                                throw new ArgumentOutOfRangeException("packetOffset", "Received packet does not contain enough data for all of the menu info. Need "
+                                // A truncated record ends decoding with an exception status; the
+                                // menus read before it are still passed on.
+                                status.Status = CallbackStatus.CompletedException;
+                                status.Message = "Received packet does not contain enough data for all of the menu info. Need "
                                     + (offset + 4) + " bytes, yet the packet only contains "
-                                    + packet.Length + " bytes.");
+                                    + packetLength + " bytes.";
+                                break;
                             }
                             else
                             {
@@ -95,11 +98,13 @@ namespace Talvevan.EZZone.Watbus.Connection
                                 if (numberOfInstances == 255)
                                 {
                                     // Need at least 2 more bytes or we have an offset problem and the packet has been processed incorrectly
-                                    if (offset + 1 >= packet.Length)
+                                    if (offset + 1 >= packetLength)
                                     {
-                                        throw new ArgumentOutOfRangeException("packetOffset", "Received packet does not contain enough data for all of the menu info. Need "
+                                        status.Status = CallbackStatus.CompletedException;
+                                        status.Message = "Received packet does not contain enough data for all of the menu info. Need "
                                             + (offset + 1) + " bytes, yet the packet only contains "
-                                            + packet.Length + " bytes.");
+                                            + packetLength + " bytes.";
+                                        break;
                                     }
                                     else
                                     {
@@ -118,11 +123,13 @@ namespace Talvevan.EZZone.Watbus.Connection
                                 {
                                     // Need at least numberOfInstances more bytes or we have an offset problem
                                     // and the packet has been processed incorrectly
-                                    if (offset + numberOfInstances - 1 >= packet.Length)
+                                    if (offset + numberOfInstances - 1 >= packetLength)
                                     {
-                                        throw new ArgumentOutOfRangeException("packetOffset", "Received packet does not contain enough data for all of the menu info. Need "
+                                        status.Status = CallbackStatus.CompletedException;
+                                        status.Message = "Received packet does not contain enough data for all of the menu info. Need "
                                             + (offset + numberOfInstances - 1) + " bytes, yet the packet only contains "
-                                            + packet.Length + " bytes.");
+                                            + packetLength + " bytes.";
+                                        break;
                                     }
                                     else
                                     {
@@ -138,8 +145,6 @@ namespace Talvevan.EZZone.Watbus.Connection
 
                             menuInfo.Add(menu);
                         }
-
-                        status.Status = CallbackStatus.CompletedSuccessfully;
                     }
                     else
                     {
