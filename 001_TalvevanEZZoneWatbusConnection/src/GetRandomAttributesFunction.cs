@@ -336,17 +336,18 @@ namespace Talvevan.EZZone.Watbus.Connection
                                             if (packet[currentIndex] == 0x07)
                                             {
                                                 List<int> list = intListPool.Get();
+                                                memberAttributes.EnumerationList = list;
                                                 currentIndex++;
                                                 int count = packet[currentIndex++];
                                                 for (int j = 0; j < count; j++)
                                                 {
                                                     list.Add(packet[currentIndex++]);
                                                 }
-                                                memberAttributes.EnumerationList = list;
                                             }
                                             else if (packet[currentIndex] == 0x0f)
                                             {
                                                 List<int> list = intListPool.Get();
+                                                memberAttributes.EnumerationList = list;
                                                 currentIndex++;
                                                 int count = packet[currentIndex++];
                                                 for (int j = 0; j < count; j++)
@@ -354,7 +355,6 @@ namespace Talvevan.EZZone.Watbus.Connection
                                                     list.Add(packet[currentIndex] * 256 + packet[currentIndex + 1]);
                                                     currentIndex += 2;
                                                 }
-                                                memberAttributes.EnumerationList = list;
                                             }
                                             else if (packet[currentIndex] == 0x00)
                                             {
@@ -383,9 +383,10 @@ namespace Talvevan.EZZone.Watbus.Connection
                             {
                                 decodeError = DecodeError.InvalidPacket;
                             }
-                            // Any error also ends the member loop. Members decoded before it stay
-                            // in the list and are still passed to the callback with status
-                            // CompletedException.
+                            // Any error other than a member read error also ends the member loop.
+                            // Members decoded before it stay in the list and are still passed to
+                            // the callback with status CompletedException. The failed member goes
+                            // back to its pools here, since it is not in the list.
                             if (decodeError != DecodeError.None)
                             {
                                 if (decodeError == DecodeError.UnhandledRepresentation)
@@ -393,14 +394,16 @@ namespace Talvevan.EZZone.Watbus.Connection
                                     callbackStatus.Status = CallbackStatus.CompletedException;
                                     callbackStatus.Message = string.Format("Unhandled data representation in ProcessGetMultipleMembersAttributesResponse, got:{0} for C:{1}, M:{2}, I{3}"
                                         , packet[6], memberAttributes.ClassId, memberAttributes.MemberId, memberAttributes.Instance);
-                                    break;
                                 }
                                 else if (decodeError == DecodeError.InvalidPacket)
                                 {
                                     callbackStatus.Status = CallbackStatus.CompletedException;
                                     callbackStatus.Message = string.Format("Incorrect packet size in ProcessGetMultipleMembersAttributesResponse, got {0} bytes", packetLength);
-                                    break;
                                 }
+                                CleanupWatbusAttributes(memberAttributes);
+                                attributesPool.Free(memberAttributes);
+                                if (decodeError != DecodeError.MemberReadError)
+                                    break;
                             }
                         }
                         attributesPool.Free(attributes);
