@@ -780,6 +780,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                         break;
                     default:
                         //              oops; shouldn't happen so just return
+                        this.FreeReceivePacketInfo(packetReceived);
                         return;
                 }
             }
@@ -824,6 +825,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     else
                     {
                         //              error; responses are sending messages back out of sequence so wait for the next packet
+                        this.FreeReceivePacketInfo(packetReceived);
                         return;
                     }
                 }
@@ -831,6 +833,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 {
                     // A reply arrived with no outstanding request, so it is dropped.
                     this.delaySendingNextPacket = false;
+                    this.FreeReceivePacketInfo(packetReceived);
                     return;
                 }
             }
@@ -847,6 +850,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     else
                     {
                         //              error; responses are sending messages back out of sequence so wait for the next packet
+                        this.FreeReceivePacketInfo(packetReceived);
                         return;
                     }
                 }
@@ -859,6 +863,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     // Resetting the count gives the request its full retries again after a delayed
                     // response.
                     this.packetLastSent.timesSent = 0;
+                    this.FreeReceivePacketInfo(packetReceived);
                     return;
                 }
             }

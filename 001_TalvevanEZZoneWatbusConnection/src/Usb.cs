@@ -803,6 +803,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 						break;
 					case 4:
 						// Kind 4 is dropped without queuing anything.
+						FreeReceivePacketInfo(rpi);
 						return;
 					case 5:
 						rpi.frameType = WatbusLinkFrameType.ReplyTimeout;
@@ -811,6 +812,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 						rpi.frameType = WatbusLinkFrameType.DelayedResponse;
 						break;
 					default:
+						FreeReceivePacketInfo(rpi);
 						return;
 				}
             }
@@ -820,7 +822,10 @@ namespace Talvevan.EZZone.Watbus.Connection
 				// that was sent, so the protocol layer can tell which request failed.
 				rpi.frameType = WatbusLinkFrameType.ReplyTimeout;
                 if (packetLastSent == null)
+                {
+                    FreeReceivePacketInfo(rpi);
                     return;
+                }
 
 				size = packetLastSent.aduFrameSize;
 
@@ -848,7 +853,10 @@ namespace Talvevan.EZZone.Watbus.Connection
 						packetLastSent = null;
 					}
 					else //a reply that we're not expecting...
+					{
+						FreeReceivePacketInfo(rpi);
 						return;
+					}
 				}
 			}
 			else if (rpi.frameType == WatbusLinkFrameType.ReplyTimeout)
@@ -863,7 +871,10 @@ namespace Talvevan.EZZone.Watbus.Connection
                         packetLastSent = null;
                     }
                     else // shouldn't happen
+                    {
+                        FreeReceivePacketInfo(rpi);
                         return;
+                    }
                 }
 			}
 			else if (rpi.frameType == WatbusLinkFrameType.DelayedResponse)
@@ -874,6 +885,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 					// and then sends it after the short pause.
 					packetLastSent.delayedResponse = true;
 					packetLastSent.timesSent = 0;
+					FreeReceivePacketInfo(rpi);
 					return;
 				}
 			}
