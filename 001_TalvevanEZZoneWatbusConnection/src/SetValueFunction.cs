@@ -971,7 +971,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                         {
                             statusInfo.Status = CallbackStatus.CompletedException;
                             statusInfo.Message = String.Format("Unhandled data representation in ProcessSetValueResponse, got:{0} for C:{1}, M:{2}, I{3}",
-                                packet[6], attributes.ClassId, attributes.MemberId, attributes.Instance);
+                                packet[5], attributes.ClassId, attributes.MemberId, attributes.Instance);
                         }
                         else if (ret == DecodeError.InvalidPacket)
                         {
