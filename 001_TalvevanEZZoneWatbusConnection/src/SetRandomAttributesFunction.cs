@@ -119,11 +119,11 @@ namespace Talvevan.EZZone.Watbus.Connection
                         buffer[bufferCount++] = valueBytes[0];
                         break;
                     case DataRepresentation.EnumeratedList:
-                        buffer[bufferCount++] = 0x01;  // size of the value in bytes
+                        buffer[bufferCount++] = 0x01;  // a one-entry list: count 1, then the entry
                         buffer[bufferCount++] = valueBytes[0];
                         break;
                     case DataRepresentation.WideEnumerationList:
-                        buffer[bufferCount++] = 0x01; // size of the value in bytes
+                        buffer[bufferCount++] = 0x01; // a one-entry list: count 1, then the two-byte entry
                         buffer[bufferCount++] = valueBytes[1];
                         buffer[bufferCount++] = valueBytes[0];
                         break;
