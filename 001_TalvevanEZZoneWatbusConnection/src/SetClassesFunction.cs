@@ -124,7 +124,9 @@ namespace Talvevan.EZZone.Watbus.Connection
                         break;
                     case DataRepresentation.NullTerminatedString:
                         // The length byte counts the terminating zero, e.g. "ab" is sent as 3,
-                        // 'a', 'b', 0. More than 254 UTF-8 bytes wraps the length byte.
+                        // 'a', 'b', 0. More than 254 UTF-8 bytes would wrap the length byte.
+                        if (dataBytes.Length > 254)
+                            throw new ArgumentOutOfRangeException("members", "String size exceeds 254 UTF-8 bytes.");
                         writebuffer[index++] = (byte)(dataBytes.Length + 1);
                         Array.Copy(dataBytes, 0, writebuffer, index, dataBytes.Length);
                         index += dataBytes.Length;

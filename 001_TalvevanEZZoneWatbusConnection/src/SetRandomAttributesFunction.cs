@@ -136,7 +136,9 @@ namespace Talvevan.EZZone.Watbus.Connection
                         break;
                     case DataRepresentation.NullTerminatedString:
                         // The length byte counts the terminating zero, so "abc" is sent as 04 61
-                        // 62 63 00.
+                        // 62 63 00. More than 254 UTF-8 bytes would wrap the length byte.
+                        if (valueBytes.Length > 254)
+                            throw new ArgumentOutOfRangeException("members", "String size exceeds 254 UTF-8 bytes.");
                         buffer[bufferCount++] = (byte)(valueBytes.Length + 1);
                         Array.Copy(valueBytes, 0, buffer, bufferCount, valueBytes.Length);
                         bufferCount += valueBytes.Length;

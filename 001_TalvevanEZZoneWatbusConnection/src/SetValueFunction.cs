@@ -494,6 +494,11 @@ namespace Talvevan.EZZone.Watbus.Connection
             UTF8Encoding utf8Encoding = new System.Text.UTF8Encoding();
             // The length is counted in UTF-8 bytes, not characters. "é" counts as 2.
             int valueChars = utf8Encoding.GetByteCount(value);
+            // The one-byte length counts the terminator too, so at most 254 bytes of text fit.
+            if (valueChars > 254)
+            {
+                throw new ArgumentOutOfRangeException("value", "String size exceeds 254 UTF-8 bytes.");
+            }
 
             //establish the packet sizing (packetsize = UTF-8 byte count + header, length byte and null)
             int packetSize = 8 + (valueChars);
