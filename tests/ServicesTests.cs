@@ -295,7 +295,8 @@ namespace TalvevanEZZone.Tests
 
         /// <summary>
         /// The file's device is in the system's zone; its part number differs from the device's
-        /// after the dash (the device's mask lets it: the user is asked) or before it (refused).
+        /// after the dash (the device's mask lets it: the user is asked, and declines) or before it
+        /// (refused). Either way the device polls again.
         /// </summary>
         [Theory]
         [InlineData("PM6C1CA-AAAAAAB", "eTEXT_IMPORT_WARNING_MESSAGE")]
@@ -305,13 +306,18 @@ namespace TalvevanEZZone.Tests
             SynchronizationContext.SetSynchronizationContext(null);
             IUnityContainer container = Shell.Create();
             List<string> messages = Messages(container);
+            IEventAggregator events = container.Resolve<IEventAggregator>();
+            object extra = null;
+            events.GetEvent<MessageEvent>().Subscribe(m => extra = m.Extra);
             IEZSystem target = new OfflineEZSystem("Target.wsi", XDocument.Parse(SystemFile));
             File.WriteAllText(path, SystemFile.Replace("PM6C1CA-AAAAAAA", filePartNumber));
             try
             {
                 container.Resolve<ISystemImageService>().ImportSystemImage(target, path);
+                events.GetEvent<MessageCompletionEvent>().Publish(new MessageCompletionPayload(false, extra));
 
                 Assert.Equal(new[] { expected }, messages);
+                Assert.False(target.Devices.Single().PauseSubscriptionThread);
             }
             finally
             {

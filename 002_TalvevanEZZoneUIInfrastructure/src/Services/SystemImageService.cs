@@ -771,8 +771,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
                 Talvevan.EZZone.Model.Model.Logger.Log(string.Format("{0} {1}", this.ResourceManager.GetValue("eTEXT_START"), this.ResourceManager.GetValue("eTEXT_LOAD_SYSTEM_TITLE")), LoggerCategory.Service);
                 Talvevan.EZZone.Model.Model.Logger.Log(string.Format("{0} {1}", this.ResourceManager.GetValue("eTEXT_SYSTEM"), this.ResourceManager.GetValue("eTEXT_DEVICES")), LoggerCategory.Service);
-                // Devices are paused here, before the compatibility check. If the check fails they
-                // stay paused until a later run's completion or reset un-pauses them.
+                // Devices are paused here, before the compatibility check. A refused or declined
+                // import un-pauses them again.
                 foreach (IDevice device in this.EZSystem.Devices)
                 {
                     device.PauseSubscriptionThread = true;
@@ -821,6 +821,15 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             }
             else
             {
+                List<object> obj = payload.Extra as List<object>;
+                if (obj != null)
+                {
+                    foreach (IDevice device in ((IEZSystem)obj[0]).Devices)
+                    {
+                        device.PauseSubscriptionThread = false;
+                    }
+                }
+
                 this.importFileName = null;
             }
         }
@@ -961,6 +970,10 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                                                         this.ResourceManager.GetValue("eTEXT_ERROR"),
                                                         this.ResourceManager.GetValue("eTEXT_NO_MATCHING_DEVICES"));
                 this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
+                foreach (IDevice device in system.Devices)
+                {
+                    device.PauseSubscriptionThread = false;
+                }
 
                 isCompatible = false;
             }
