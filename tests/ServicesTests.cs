@@ -105,10 +105,15 @@ namespace TalvevanEZZone.Tests
                 Assert.Equal(online.Devices[0].Feature(7, 1).Member(1).ValueAsNumber, offline.Devices[0].Feature(7, 1).Member(1).ValueAsNumber);
                 Assert.Equal(online.Devices[1].Feature(4, 2).Member(7).ValueAsListOfNumbers, offline.Devices[1].Feature(4, 2).Member(7).ValueAsListOfNumbers);
                 fixture.ModelService.CloseOfflineSystem(offline);
+
+                online.ExportFileLocation = Path.Combine(Path.GetTempPath(), "ServicesTests missing", "line.wsi");
+                fixture.Container.Resolve<ISystemImageService>().ExportSystemImage(online, true);
+                Assert.True(SpinWait.SpinUntil(() => messages.Count > 1, 10000));
+                Assert.Equal(new[] { "eTEXT_SYSTEM_IMAGE_SAVED", "eTEXT_ERROR_SAVING_SYSTEM_IMAGE" }, messages);
             }
             finally
             {
-                File.Delete(online.ExportFileLocation);
+                File.Delete(Path.Combine(Path.GetTempPath(), "ServicesTests line.wsi"));
             }
         }
 

@@ -600,7 +600,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     antExportFileTask => this.HandleFaultedTask(this.ResourceManager.GetValue("eTEXT_ERROR_SAVING_SYSTEM_IMAGE"), antExportFileTask.Exception),
                     TaskContinuationOptions.OnlyOnFaulted);
                 exportFileTask.ContinueWith(
-                    antExportFileTask => this.ExportSystemComleted(),
+                    antExportFileTask => this.ExportSystemComleted(antExportFileTask.Result),
                     TaskContinuationOptions.OnlyOnRanToCompletion);
 
                 exportSystemTask.Start();
@@ -627,7 +627,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         /// <summary>
         /// Method to export system image completed
         /// </summary>
-        private void ExportSystemComleted()
+        /// <param name="saved">Whether the file was written.</param>
+        private void ExportSystemComleted(bool saved)
         {
             this.ExportOrImportInProgress = false;
             foreach (IDevice oDevice in this.EZSystem.Devices)
@@ -642,9 +643,9 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<SaveEnabledEvent>().Publish(true); });
             MessagePayload messagePayload = new MessagePayload(
                                                     MessageState.Load,
-                                                    MessageType.Information,
-                                                    this.ResourceManager.GetValue("eTEXT_COMPLETED_NORMAL"),
-                                                    this.ResourceManager.GetValue("eTEXT_SYSTEM_IMAGE_SAVED"));
+                                                    saved ? MessageType.Information : MessageType.Error,
+                                                    this.ResourceManager.GetValue(saved ? "eTEXT_COMPLETED_NORMAL" : "eTEXT_ERROR"),
+                                                    this.ResourceManager.GetValue(saved ? "eTEXT_SYSTEM_IMAGE_SAVED" : "eTEXT_ERROR_SAVING_SYSTEM_IMAGE"));
             this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
         }
 
@@ -1419,7 +1420,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     antExportFileTask => this.HandleFaultedTask(this.ResourceManager.GetValue("eTEXT_ERROR_EXPORTING_PROFILE"), antExportFileTask.Exception),
                     TaskContinuationOptions.OnlyOnFaulted);
                 exportFileTask.ContinueWith(
-                    antExportFileTask => this.ExportProfileComleted(sourceProfile),
+                    antExportFileTask => this.ExportProfileComleted(sourceProfile, antExportFileTask.Result),
                     TaskContinuationOptions.OnlyOnRanToCompletion);
 
                 exportProfileTask.Start();
@@ -1440,7 +1441,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             }
         }
 
-        private void ExportProfileComleted(IProfile sourceProfile)
+        private void ExportProfileComleted(IProfile sourceProfile, bool saved)
         {
             this.ExportOrImportInProgress = false;
             sourceProfile.Coordinator.Device.PauseSubscriptionThread = false;
@@ -1448,9 +1449,9 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.ProgressLabel = string.Empty;
             MessagePayload messagePayload = new MessagePayload(
                                                 MessageState.Load,
-                                                MessageType.Information,
-                                                this.ResourceManager.GetValue("eTEXT_COMPLETED_NORMAL"),
-                                                this.ResourceManager.GetValue("eTEXT_PROFILE_EXPORTED"));
+                                                saved ? MessageType.Information : MessageType.Error,
+                                                this.ResourceManager.GetValue(saved ? "eTEXT_COMPLETED_NORMAL" : "eTEXT_ERROR"),
+                                                this.ResourceManager.GetValue(saved ? "eTEXT_PROFILE_EXPORTED" : "eTEXT_ERROR_EXPORTING_PROFILE"));
             this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
         }
 
@@ -1850,7 +1851,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             bool saved = false;
             try
             {
-                // Write failures are logged and reported by a false return, not by an exception.
+                // Write failures are logged and reported by a false return, not by an exception;
+                // the completion handler then shows the error.
                 this.FileService.ExportConfigToFile(xDocumentToExport, fileLocation);
                 saved = true;
             }
