@@ -194,6 +194,26 @@ namespace TalvevanEZZone.Tests
             Assert.Equal(2, controller.Feature(122, 2).Member(2).ValueAsNumber);
         }
 
+        /// <summary>
+        /// The free profile lacks a member the source has: that write fails and is reported.
+        /// </summary>
+        [Fact]
+        public void DuplicatedProfileReportsAWriteThatFails()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            IUnityContainer container = Shell.Create();
+            List<string> messages = Messages(container);
+            string step = "<WatbusAttributes><ClassId>122</ClassId><Instance>1</Instance><MemberId>5</MemberId><Representation>Unsigned8Bit</Representation><ValueAsLong>3</ValueAsLong><MaxLongValue>40</MaxLongValue><Active>1</Active><Access>3</Access></WatbusAttributes>";
+            string device = "<Device Zone=\"1\" PartNumber=\"PM6C1CA-AAAAAAA\" Firmware=\"A\">" + string.Format(ProfileMembers, 1, 1, "Ramp") + step + string.Format(ProfileMembers, 2, 0, "") + "</Device>";
+            IEZSystem system = new OfflineEZSystem(path, XDocument.Parse("<System>" + device + "</System>"));
+            IDevice controller = system.Devices.Single();
+
+            container.Resolve<ISystemImageService>().DuplicateProfile(system, controller.Profiles.Single());
+
+            Assert.True(SpinWait.SpinUntil(() => messages.Count > 0, 10000));
+            Assert.Equal(new[] { "eTEXT_ERROR_DUPLICATING_PROFILE\n\n\neTEXT_PARAMETER_IMPORT_ERROR" }, messages);
+        }
+
         [Fact]
         public void ClosingAnOfflineSystemForgetsItsDocument()
         {

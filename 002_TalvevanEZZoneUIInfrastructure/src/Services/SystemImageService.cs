@@ -411,6 +411,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.exportOrImportInProgress = false;
             this.CompletionMessage = string.Empty;
             this.updatedMemberValues = new List<ImportValues>();
+            this.warningMessagesOnImport = new ObservableCollection<string>();
             this.progressTitle = string.Empty;
             this.progressLabel = string.Empty;
             this.progressLabelLock = new object();
