@@ -264,7 +264,6 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 {
                     this.progressBarTimer.Elapsed -= new ElapsedEventHandler(this.UpdateProgressBar);
                     this.progressBarTimer.Stop();
-                    this.progressBarTimer.Close();
                     this.ProgressLevel = 0;
                     var progressBarPayload = new ProgressBarPayload(ProgressBarState.Unload, this.ProgressTitle);
                     this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<ProgressBarEvent>().Publish(progressBarPayload); });
