@@ -807,15 +807,23 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
           string filePath = encryptedLogFiles[i];
 
           byte[] fileData;
-          using (FileStream readStream = File.Open(filePath, FileMode.Open, FileAccess.Read))
+          try
           {
-            using (BufferedStream bufferedStream = new BufferedStream(readStream))
+            using (FileStream readStream = File.Open(filePath, FileMode.Open, FileAccess.Read))
             {
-              using (BinaryReader binaryReader = new BinaryReader(readStream))
+              using (BufferedStream bufferedStream = new BufferedStream(readStream))
               {
-                fileData = binaryReader.ReadBytes((int)readStream.Length);
+                using (BinaryReader binaryReader = new BinaryReader(readStream))
+                {
+                  fileData = binaryReader.ReadBytes((int)readStream.Length);
+                }
               }
             }
+          }
+          catch (Exception)
+          {
+            fileData = new byte[0];
+            decryptionError = true;
           }
 
           string myLine = DecryptData(fileData);
@@ -893,7 +901,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
       if (!decryptionError)
       {
         int length = decryptedData.Length - 1;
-        while (decryptedData[length] == 0)
+        while (length >= 0 && decryptedData[length] == 0)
         {
           --length;
         }
@@ -919,7 +927,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
       }
 
       string filter = GetCSVFileFilter(ResourceManager.GetValue("eTEXT_CSV_FILE"));
-      string fileSaveName = Save(initialDirectory, filter, newFileName);
+      string fileSaveName = null;
+      Invoker.Invoke(() => { fileSaveName = Save(initialDirectory, filter, newFileName); });
 
       if (!string.IsNullOrEmpty(fileSaveName))
       {
