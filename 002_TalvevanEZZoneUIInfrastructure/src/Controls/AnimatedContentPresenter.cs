@@ -64,7 +64,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Controls {
         private void Animate(Double fromValue, Double toValue, Duration durationValue) {
             Storyboard Storyboard = new Storyboard();
             DoubleAnimation DoubleAnimation = new DoubleAnimation(fromValue, toValue, durationValue);
-            Storyboard.SetTargetName(DoubleAnimation, Name);
+            Storyboard.SetTarget(DoubleAnimation, this);
             Storyboard.SetTargetProperty(DoubleAnimation, new PropertyPath(HeightProperty));
             Storyboard.Children.Add(DoubleAnimation);
             // Stop hands Height back to its local value at the end: 0 after collapsing, auto after
