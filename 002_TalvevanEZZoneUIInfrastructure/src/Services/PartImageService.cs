@@ -306,12 +306,16 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         {
             Bitmap b = null;
 
-            // The returned Bitmap is a new GDI+ object that the caller owns and must dispose.
+            // The returned Bitmap is a new GDI+ object that the caller owns and must dispose. It is a
+            // copy, as GDI+ needs a bitmap's source stream for the bitmap's lifetime.
             using (var resourceStream = Application.GetResourceStream(partUri).Stream)
             {
                 if (resourceStream != null)
                 {
-                    b = new Bitmap(resourceStream);
+                    using (Bitmap source = new Bitmap(resourceStream))
+                    {
+                        b = new Bitmap(source);
+                    }
                 }
             }
 
