@@ -873,7 +873,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                                     this.IPAddressModeMember = new MemberViewModel(this.Container, this.ipAddressModeMember);
                                 }
 
-                                if (this.DeviceToReset.SoftwareRevision.Substring(0, 3).Equals("01") ||
+                                if (this.DeviceToReset.SoftwareRevision.Substring(0, 2).Equals("01") ||
                                     (this.IPAddressModeMember != null && this.IPAddressModeMember.ValueAsEnum == 1281))
                                 {
                                     // Going from 120000 to 240000 ms doubles the timeout from two
@@ -902,6 +902,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     else
                     {
                         // Clear device reset object
+                        this.StopTimer(this.DeviceResetTimer);
                         this.DeviceResetState = ResetState.Completed;
                         Logger.Log(string.Format("Device not found for Reset: {0}", this.deviceToResetDescription), Microsoft.Practices.Prism.Logging.Category.Info, Microsoft.Practices.Prism.Logging.Priority.Medium);
                         this.deviceToResetDescription = string.Empty;
