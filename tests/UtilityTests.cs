@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
 using InfrastructureExample;
 using Microsoft.Practices.Prism.Modularity;
 using Talvevan.EZZone.UI.Infrastructure.Services;
@@ -9,7 +12,8 @@ using Xunit;
 namespace TalvevanEZZone.Tests
 {
     /// <summary>
-    /// The file dialogs' type filters and the Prism module check, through the shell's container.
+    /// The file dialogs' type filters and the Prism module check, through the shell's container, and
+    /// objects kept in binary files.
     /// </summary>
     public class UtilityTests
     {
@@ -30,6 +34,35 @@ namespace TalvevanEZZone.Tests
 
             Assert.True(ModuleHelper.IsModuleRegistered("Trending"));
             Assert.False(ModuleHelper.IsModuleRegistered("Profiles"));
+        }
+
+        /// <summary>
+        /// A file that holds an object of another type than the one expected is refused.
+        /// </summary>
+        [Fact]
+        public void BinaryFileReadsBackOnlyTheExpectedObject()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "UtilityTests.bin");
+            try
+            {
+                Serialization.BinarySerialize(new Stored { Name = "Oven", Zones = new List<int> { 1, 2 } }, file);
+                Assert.Equal(new[] { 1, 2 }, Serialization.BinaryDeserialize<Stored>(file).Zones);
+
+                Serialization.BinarySerialize(new Version(1, 2), file);
+                Assert.Throws<SerializationException>(() => Serialization.BinaryDeserialize<Stored>(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Serializable]
+        public class Stored
+        {
+            public string Name;
+
+            public List<int> Zones;
         }
 
         private class Catalog : IModuleCatalog
