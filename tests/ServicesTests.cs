@@ -105,10 +105,15 @@ namespace TalvevanEZZone.Tests
                 Assert.Equal(online.Devices[0].Feature(7, 1).Member(1).ValueAsNumber, offline.Devices[0].Feature(7, 1).Member(1).ValueAsNumber);
                 Assert.Equal(online.Devices[1].Feature(4, 2).Member(7).ValueAsListOfNumbers, offline.Devices[1].Feature(4, 2).Member(7).ValueAsListOfNumbers);
                 fixture.ModelService.CloseOfflineSystem(offline);
+
+                online.ExportFileLocation = Path.Combine(Path.GetTempPath(), "ServicesTests missing", "line.wsi");
+                fixture.Container.Resolve<ISystemImageService>().ExportSystemImage(online, true);
+                Assert.True(SpinWait.SpinUntil(() => messages.Count > 1, 10000));
+                Assert.Equal(new[] { "eTEXT_SYSTEM_IMAGE_SAVED", "eTEXT_ERROR_SAVING_SYSTEM_IMAGE" }, messages);
             }
             finally
             {
-                File.Delete(online.ExportFileLocation);
+                File.Delete(Path.Combine(Path.GetTempPath(), "ServicesTests line.wsi"));
             }
         }
 
@@ -187,6 +192,26 @@ namespace TalvevanEZZone.Tests
             Assert.Equal(new[] { "eTEXT_PROFILE_DUPLICATED" }, messages);
             Assert.Equal(new[] { "Ramp", "Copy of Ramp" }, controller.Profiles.Select(p => p.Name));
             Assert.Equal(2, controller.Feature(122, 2).Member(2).ValueAsNumber);
+        }
+
+        /// <summary>
+        /// The free profile lacks a member the source has: that write fails and is reported.
+        /// </summary>
+        [Fact]
+        public void DuplicatedProfileReportsAWriteThatFails()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            IUnityContainer container = Shell.Create();
+            List<string> messages = Messages(container);
+            string step = "<WatbusAttributes><ClassId>122</ClassId><Instance>1</Instance><MemberId>5</MemberId><Representation>Unsigned8Bit</Representation><ValueAsLong>3</ValueAsLong><MaxLongValue>40</MaxLongValue><Active>1</Active><Access>3</Access></WatbusAttributes>";
+            string device = "<Device Zone=\"1\" PartNumber=\"PM6C1CA-AAAAAAA\" Firmware=\"A\">" + string.Format(ProfileMembers, 1, 1, "Ramp") + step + string.Format(ProfileMembers, 2, 0, "") + "</Device>";
+            IEZSystem system = new OfflineEZSystem(path, XDocument.Parse("<System>" + device + "</System>"));
+            IDevice controller = system.Devices.Single();
+
+            container.Resolve<ISystemImageService>().DuplicateProfile(system, controller.Profiles.Single());
+
+            Assert.True(SpinWait.SpinUntil(() => messages.Count > 0, 10000));
+            Assert.Equal(new[] { "eTEXT_ERROR_DUPLICATING_PROFILE\n\n\neTEXT_PARAMETER_IMPORT_ERROR" }, messages);
         }
 
         [Fact]
@@ -295,7 +320,8 @@ namespace TalvevanEZZone.Tests
 
         /// <summary>
         /// The file's device is in the system's zone; its part number differs from the device's
-        /// after the dash (the device's mask lets it: the user is asked) or before it (refused).
+        /// after the dash (the device's mask lets it: the user is asked, and declines) or before it
+        /// (refused). Either way the device polls again.
         /// </summary>
         [Theory]
         [InlineData("PM6C1CA-AAAAAAB", "eTEXT_IMPORT_WARNING_MESSAGE")]
@@ -305,13 +331,18 @@ namespace TalvevanEZZone.Tests
             SynchronizationContext.SetSynchronizationContext(null);
             IUnityContainer container = Shell.Create();
             List<string> messages = Messages(container);
+            IEventAggregator events = container.Resolve<IEventAggregator>();
+            object extra = null;
+            events.GetEvent<MessageEvent>().Subscribe(m => extra = m.Extra);
             IEZSystem target = new OfflineEZSystem("Target.wsi", XDocument.Parse(SystemFile));
             File.WriteAllText(path, SystemFile.Replace("PM6C1CA-AAAAAAA", filePartNumber));
             try
             {
                 container.Resolve<ISystemImageService>().ImportSystemImage(target, path);
+                events.GetEvent<MessageCompletionEvent>().Publish(new MessageCompletionPayload(false, extra));
 
                 Assert.Equal(new[] { expected }, messages);
+                Assert.False(target.Devices.Single().PauseSubscriptionThread);
             }
             finally
             {

@@ -264,7 +264,6 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 {
                     this.progressBarTimer.Elapsed -= new ElapsedEventHandler(this.UpdateProgressBar);
                     this.progressBarTimer.Stop();
-                    this.progressBarTimer.Close();
                     this.ProgressLevel = 0;
                     var progressBarPayload = new ProgressBarPayload(ProgressBarState.Unload, this.ProgressTitle);
                     this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<ProgressBarEvent>().Publish(progressBarPayload); });
@@ -411,6 +410,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.exportOrImportInProgress = false;
             this.CompletionMessage = string.Empty;
             this.updatedMemberValues = new List<ImportValues>();
+            this.warningMessagesOnImport = new ObservableCollection<string>();
             this.progressTitle = string.Empty;
             this.progressLabel = string.Empty;
             this.progressLabelLock = new object();
@@ -600,7 +600,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     antExportFileTask => this.HandleFaultedTask(this.ResourceManager.GetValue("eTEXT_ERROR_SAVING_SYSTEM_IMAGE"), antExportFileTask.Exception),
                     TaskContinuationOptions.OnlyOnFaulted);
                 exportFileTask.ContinueWith(
-                    antExportFileTask => this.ExportSystemComleted(),
+                    antExportFileTask => this.ExportSystemComleted(antExportFileTask.Result),
                     TaskContinuationOptions.OnlyOnRanToCompletion);
 
                 exportSystemTask.Start();
@@ -627,7 +627,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         /// <summary>
         /// Method to export system image completed
         /// </summary>
-        private void ExportSystemComleted()
+        /// <param name="saved">Whether the file was written.</param>
+        private void ExportSystemComleted(bool saved)
         {
             this.ExportOrImportInProgress = false;
             foreach (IDevice oDevice in this.EZSystem.Devices)
@@ -642,9 +643,9 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<SaveEnabledEvent>().Publish(true); });
             MessagePayload messagePayload = new MessagePayload(
                                                     MessageState.Load,
-                                                    MessageType.Information,
-                                                    this.ResourceManager.GetValue("eTEXT_COMPLETED_NORMAL"),
-                                                    this.ResourceManager.GetValue("eTEXT_SYSTEM_IMAGE_SAVED"));
+                                                    saved ? MessageType.Information : MessageType.Error,
+                                                    this.ResourceManager.GetValue(saved ? "eTEXT_COMPLETED_NORMAL" : "eTEXT_ERROR"),
+                                                    this.ResourceManager.GetValue(saved ? "eTEXT_SYSTEM_IMAGE_SAVED" : "eTEXT_ERROR_SAVING_SYSTEM_IMAGE"));
             this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
         }
 
@@ -771,8 +772,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
                 Talvevan.EZZone.Model.Model.Logger.Log(string.Format("{0} {1}", this.ResourceManager.GetValue("eTEXT_START"), this.ResourceManager.GetValue("eTEXT_LOAD_SYSTEM_TITLE")), LoggerCategory.Service);
                 Talvevan.EZZone.Model.Model.Logger.Log(string.Format("{0} {1}", this.ResourceManager.GetValue("eTEXT_SYSTEM"), this.ResourceManager.GetValue("eTEXT_DEVICES")), LoggerCategory.Service);
-                // Devices are paused here, before the compatibility check. If the check fails they
-                // stay paused until a later run's completion or reset un-pauses them.
+                // Devices are paused here, before the compatibility check. A refused or declined
+                // import un-pauses them again.
                 foreach (IDevice device in this.EZSystem.Devices)
                 {
                     device.PauseSubscriptionThread = true;
@@ -821,6 +822,15 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             }
             else
             {
+                List<object> obj = payload.Extra as List<object>;
+                if (obj != null)
+                {
+                    foreach (IDevice device in ((IEZSystem)obj[0]).Devices)
+                    {
+                        device.PauseSubscriptionThread = false;
+                    }
+                }
+
                 this.importFileName = null;
             }
         }
@@ -961,6 +971,10 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                                                         this.ResourceManager.GetValue("eTEXT_ERROR"),
                                                         this.ResourceManager.GetValue("eTEXT_NO_MATCHING_DEVICES"));
                 this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
+                foreach (IDevice device in system.Devices)
+                {
+                    device.PauseSubscriptionThread = false;
+                }
 
                 isCompatible = false;
             }
@@ -1406,7 +1420,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     antExportFileTask => this.HandleFaultedTask(this.ResourceManager.GetValue("eTEXT_ERROR_EXPORTING_PROFILE"), antExportFileTask.Exception),
                     TaskContinuationOptions.OnlyOnFaulted);
                 exportFileTask.ContinueWith(
-                    antExportFileTask => this.ExportProfileComleted(sourceProfile),
+                    antExportFileTask => this.ExportProfileComleted(sourceProfile, antExportFileTask.Result),
                     TaskContinuationOptions.OnlyOnRanToCompletion);
 
                 exportProfileTask.Start();
@@ -1427,7 +1441,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             }
         }
 
-        private void ExportProfileComleted(IProfile sourceProfile)
+        private void ExportProfileComleted(IProfile sourceProfile, bool saved)
         {
             this.ExportOrImportInProgress = false;
             sourceProfile.Coordinator.Device.PauseSubscriptionThread = false;
@@ -1435,9 +1449,9 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.ProgressLabel = string.Empty;
             MessagePayload messagePayload = new MessagePayload(
                                                 MessageState.Load,
-                                                MessageType.Information,
-                                                this.ResourceManager.GetValue("eTEXT_COMPLETED_NORMAL"),
-                                                this.ResourceManager.GetValue("eTEXT_PROFILE_EXPORTED"));
+                                                saved ? MessageType.Information : MessageType.Error,
+                                                this.ResourceManager.GetValue(saved ? "eTEXT_COMPLETED_NORMAL" : "eTEXT_ERROR"),
+                                                this.ResourceManager.GetValue(saved ? "eTEXT_PROFILE_EXPORTED" : "eTEXT_ERROR_EXPORTING_PROFILE"));
             this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
         }
 
@@ -1837,7 +1851,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             bool saved = false;
             try
             {
-                // Write failures are logged and reported by a false return, not by an exception.
+                // Write failures are logged and reported by a false return, not by an exception;
+                // the completion handler then shows the error.
                 this.FileService.ExportConfigToFile(xDocumentToExport, fileLocation);
                 saved = true;
             }
