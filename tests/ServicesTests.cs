@@ -9,6 +9,7 @@ using InfrastructureExample;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
+using log4net.Layout;
 using log4net.Repository.Hierarchy;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Logging;
@@ -379,6 +380,36 @@ namespace TalvevanEZZone.Tests
             finally
             {
                 ((Hierarchy)LogManager.GetRepository()).Root.RemoveAppender(appender);
+            }
+        }
+
+        /// <summary>
+        /// Log files created more than 30 days ago are deleted as the service starts, but not the
+        /// one the appender writes to.
+        /// </summary>
+        [Fact]
+        public void LoggerDeletesOldLogsButKeepsTheActiveOne()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ServicesTests logs");
+            string old = Path.Combine(folder, "old.log");
+            RollingFileAppender appender = new RollingFileAppender { File = Path.Combine(folder, "active.log"), Layout = new PatternLayout("%message%newline") };
+            appender.ActivateOptions();
+            BasicConfigurator.Configure(appender);
+            File.WriteAllText(old, "old entry");
+            File.SetLastWriteTime(old, DateTime.Now.AddDays(-40));
+            File.SetLastWriteTime(appender.File, DateTime.Now.AddDays(-40));
+            try
+            {
+                Shell.Create().Resolve<ILoggerFacade>().Log("new entry", Category.Info, Priority.None);
+
+                Assert.False(File.Exists(old));
+                Assert.Contains("new entry", File.ReadAllText(appender.File));
+            }
+            finally
+            {
+                ((Hierarchy)LogManager.GetRepository()).Root.RemoveAppender(appender);
+                appender.Close();
+                Directory.Delete(folder, true);
             }
         }
     }

@@ -88,8 +88,9 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 if (files.Length == 0) return;
                 foreach (FileInfo file in files)
                 {
-                    // Creation time is compared, not last write time.
-                    if (file.CreationTime < date)
+                    // Creation time is compared, not last write time. The file the appender holds
+                    // open is kept, whatever its creation time.
+                    if (file.CreationTime < date && file.FullName != Path.GetFullPath(rollingFileAppender.File))
                     {
                         file.Delete();
                     }
