@@ -64,12 +64,15 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         {
             try
             {
+                // The new logo is read before the old one is deleted, so a source that cannot be
+                // read, or the current logo itself, leaves the logo in place.
+                byte[] logo = File.ReadAllBytes(fileName);
                 DeleteLogo(); // clear any existing logo files so there is only ever one
                 // The source extension is kept, so GetLogo only finds the copy if it is png, jpg,
                 // bmp or gif.
                 string ext = Path.GetExtension(fileName);
                 string newfile = Path.Combine(LogoDirectory, LOGOFILENAME + ext);
-                File.Copy(fileName, newfile, true);
+                File.WriteAllBytes(newfile, logo);
             }
             catch (Exception)
             {
