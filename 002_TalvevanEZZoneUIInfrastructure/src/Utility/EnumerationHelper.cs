@@ -10,7 +10,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Utility
         public static string GetDescription(this Enum targetEnum)
         {
             DescriptionAttribute description = targetEnum.GetType()
-                .GetField(targetEnum.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false)
+                .GetField(targetEnum.ToString())?.GetCustomAttributes(typeof(DescriptionAttribute), false)
                 .FirstOrDefault() as DescriptionAttribute;
             if (description == null)
             {
