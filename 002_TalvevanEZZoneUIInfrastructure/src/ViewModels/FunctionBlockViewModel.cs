@@ -63,10 +63,10 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
                     // and the device supports pluggable modules. Both must hold.
                     if (ShowModuleNumber.ShowModuleNumberFunctionBlocks.Keys.Contains(FunctionBlock.FunctionBlockID) && FunctionBlock.Device.SupportsPluggableModules)
                     {
-                        // Instance modulo InstancesPerModule gives the position within the module.
-                        // For example, instance 5 with 4 per module in slot 2 reads "<name> 1
-                        // <module text> 2".
-                        return ResourceManager.GetValue(WatbusTextIDs.IDs[FunctionBlock.FunctionBlockID]) + " " + (FunctionBlock.Instance % FunctionBlock.InstancesPerModule).ToString() + " " + ResourceManager.GetValue("eTEXT_MODULE") + " " + (FunctionBlock.Slot).ToString();
+                        // The position within the module counts from 1, as Slot does. For example,
+                        // instance 5 with 4 per module in slot 2 reads "<name> 1 <module text> 2",
+                        // and instance 8 reads "<name> 4 <module text> 2".
+                        return ResourceManager.GetValue(WatbusTextIDs.IDs[FunctionBlock.FunctionBlockID]) + " " + ((FunctionBlock.Instance - 1) % FunctionBlock.InstancesPerModule + 1).ToString() + " " + ResourceManager.GetValue("eTEXT_MODULE") + " " + (FunctionBlock.Slot).ToString();
                     }
                     else
                     {
