@@ -27,6 +27,11 @@ namespace Talvevan.EZZone.UI.Infrastructure.Utility
 
             var catalog = ServiceLocator.Current.GetInstance<IModuleCatalog>();
             var module = catalog.Modules.FirstOrDefault(m => m.ModuleName == moduleName);
+            if (module == null)
+            {
+                return false;
+            }
+
             var moduleRef = module.Ref.Replace("file:///", string.Empty);
             var moduleAssemblyName = AssemblyName.GetAssemblyName(moduleRef);
             var moduleVersion = moduleAssemblyName.Version;
