@@ -140,6 +140,13 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
                 viewModel.Close();
             }
 
+            // Members whose type is still unknown are no longer watched, so no member view model
+            // is added after closing.
+            foreach (IMember member in feature.Members)
+            {
+                member.PropertyChanged -= new PropertyChangedEventHandler(member_PropertyChanged);
+            }
+
             base.Close();
         }
 
