@@ -193,9 +193,11 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services {
         {
           return;
         }
-        // The dictionaries are cleared before reloading, so a load that fails partway leaves only
-        // the rows added before the failure.
+        // The table is read before the dictionaries are cleared, so a query that fails keeps the
+        // translations loaded before.
         this.cultureKey = newCultureKey;
+        // load the translation table
+        data = sql.GetTranslations("WatbusText");
         // clear before we reload
         this.translationsByID.Clear();
         this.translationsByText.Clear();
@@ -204,8 +206,6 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services {
         // get the name of the text resource for the applied culture
         string cultureName = this.cultures[newCultureKey];
 
-        // load the translation table
-        data = sql.GetTranslations("WatbusText");
         // Column layout: 1 is the numeric ID, 2 the text enumeration key, and 4 to 11 the
         // translations in the order en, de, fr, it, es, ja, ko, zh.
         foreach (DataRow row in data.Tables[0].Rows)
@@ -240,30 +240,29 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services {
 
             // add the inner dictionary for both the tableId and the resKey,
             // and map the resKey to its tableId
-            this.translationsByID.Add(tableId, rowDict);
-            // Both maps share the same inner dictionary. A duplicate ID or key makes Add throw,
-            // which ends the load at that row through the catch below.
-            this.translationsByText.Add(resKey, rowDict);
-            this.lookupDictionary.Add(resKey, tableId);
+            this.translationsByID[tableId] = rowDict;
+            // Both maps share the same inner dictionary. A repeated ID or key takes the later
+            // row, and the load goes on.
+            this.translationsByText[resKey] = rowDict;
+            this.lookupDictionary[resKey] = tableId;
           }
         }
       }
       catch (Exception ex)
       {
-        // Load failures are never rethrown; when Model.Logger is null they are neither logged nor
-        // shown.
+        // Load failures are never rethrown; they are logged when Model.Logger is set, and shown.
         if (Talvevan.EZZone.Model.Model.Logger != null)
         {
           Talvevan.EZZone.Model.Model.Logger.Log(String.Format("**** ResourceManager.LoadTranslationsForCulture() Exception: {0} \nConnection String: {1} ****", ex.Message.ToString(), sql.ConnString), Talvevan.EZZone.Model.LoggerCategory.Exception);
-          // A missing LocalDB is recognized by the SqlClient connection error text.
-          if (ex.Message.ToString().Contains("A network-related or instance-specific error occurred while establishing a connection to SQL"))
-          {
-            MessageBox.Show("COMPOSER cannot run because Microsoft SQL Server 2016 SP1 Express LocalDB in not installed on this computer.\nReinstall COMPOSER to install this required component.", "Application Exception", MessageBoxButton.OK, MessageBoxImage.Hand);
-          }
-          else
-          {
-            MessageBox.Show(ex.Message.ToString(), "Application Exception", MessageBoxButton.OK, MessageBoxImage.Hand);
-          }
+        }
+        // A missing LocalDB is recognized by the SqlClient connection error text.
+        if (ex.Message.ToString().Contains("A network-related or instance-specific error occurred while establishing a connection to SQL"))
+        {
+          MessageBox.Show("COMPOSER cannot run because Microsoft SQL Server 2016 SP1 Express LocalDB in not installed on this computer.\nReinstall COMPOSER to install this required component.", "Application Exception", MessageBoxButton.OK, MessageBoxImage.Hand);
+        }
+        else
+        {
+          MessageBox.Show(ex.Message.ToString(), "Application Exception", MessageBoxButton.OK, MessageBoxImage.Hand);
         }
       }
     }
