@@ -491,11 +491,11 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 try
                 {
                     var newSystem = new OfflineEZSystem(this.offlineFileLocation, config);
-                    this.OfflineSystems.Add(newSystem);
                     // Offline systems are keyed by Description. A second file whose system has the
-                    // same Description makes Add throw, which lands in the catch below and shows
-                    // the open error.
+                    // same Description makes Add throw before the system is listed, which lands in
+                    // the catch below and shows the open error.
                     this.LoadedOfflineSystems.Add(newSystem.Description, config);
+                    this.OfflineSystems.Add(newSystem);
                 }
                 catch (Exception ex)
                 {
