@@ -536,16 +536,17 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         cryptoStream.FlushFinalBlock();
         cryptoStream.Close();
 
-        //write file
-        FileStream fileWriteStream = File.Exists(fullPathName) ? new FileStream(fullPathName, FileMode.Truncate, FileAccess.Write) : new FileStream(fullPathName, FileMode.Create, FileAccess.Write);
-
         byte[] outData = ms.ToArray();
         ms.Flush();
         ms.Close();
 
-        fileWriteStream.Write(outData, 0, outData.Length);
-        fileWriteStream.Flush();
-        fileWriteStream.Close();
+        //write file
+        using (FileStream fileWriteStream = File.Exists(fullPathName) ? new FileStream(fullPathName, FileMode.Truncate, FileAccess.Write) : new FileStream(fullPathName, FileMode.Create, FileAccess.Write))
+        {
+          fileWriteStream.Write(outData, 0, outData.Length);
+          fileWriteStream.Flush();
+          fileWriteStream.Close();
+        }
       }
     }
 
@@ -965,7 +966,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
       string initialDirectory = Path.GetDirectoryName(sourcefilePath);
 
       string filter = GetEncryptedLogFileFilter(ResourceManager.GetValue("eTEXT_TALVEVAN_ENCRYPTED_LOG_FILES"));
-      string defaultFileName = string.Format("{0}{1}", Path.GetFileName(sourcefilePath), ResourceManager.GetValue("eTEXT_TALVEVAN_ENCRYPTED_LOG_FILES"));
+      string defaultFileName = string.Format("{0}{1}", Path.GetFileName(sourcefilePath), encryptedFileExtention);
       string resultFileName = Save(initialDirectory, filter, defaultFileName);
 
       if (string.IsNullOrEmpty(resultFileName))
@@ -973,16 +974,17 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         return;
       }
 
-      //write file
-      FileStream fileWriteStream = File.Exists(resultFileName) ? new FileStream(resultFileName, FileMode.Truncate, FileAccess.Write) : new FileStream(resultFileName, FileMode.Create, FileAccess.Write);
-
       byte[] outData = ms.ToArray();
       ms.Flush();
       ms.Close();
 
-      fileWriteStream.Write(outData, 0, outData.Length);
-      fileWriteStream.Flush();
-      fileWriteStream.Close();
+      //write file
+      using (FileStream fileWriteStream = File.Exists(resultFileName) ? new FileStream(resultFileName, FileMode.Truncate, FileAccess.Write) : new FileStream(resultFileName, FileMode.Create, FileAccess.Write))
+      {
+        fileWriteStream.Write(outData, 0, outData.Length);
+        fileWriteStream.Flush();
+        fileWriteStream.Close();
+      }
     }
 
     public void ViewLogFiles()
@@ -1171,7 +1173,11 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
     public void WriteCSVFile(string contents)
     {
-      WriteFile(SaveFile(GetCSVFileFilter("CSV Files")), contents);
+      string fileSaveName = SaveFile(GetCSVFileFilter("CSV Files"));
+      if (!string.IsNullOrEmpty(fileSaveName))
+      {
+        WriteFile(fileSaveName, contents);
+      }
     }
 
     #endregion Public Members
