@@ -1476,8 +1476,25 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     return false;
                 });
             });
-            XDocument xDocument = this.FileService.GetConfigFromFile(this.importFileName);
-            this.CheckSystemImageFormat(SelectImportZoneDataPayloadType.Profile_Import, xDocument, device);
+            try
+            {
+                XDocument xDocument = this.FileService.GetConfigFromFile(this.importFileName);
+                this.CheckSystemImageFormat(SelectImportZoneDataPayloadType.Profile_Import, xDocument, device);
+            }
+            catch (Exception e)
+            {
+                this.Logger.Log("Unable to get configuration from file" + e.ToString(), Category.Exception, Priority.High);
+                string message = string.Format("{0} {1}", this.ResourceManager.GetValue("eTEXT_ERRORS_IMPORTING"), this.importFileName);
+                MessagePayload messagePayload = new MessagePayload(
+                                                        MessageState.Load,
+                                                        MessageType.Error,
+                                                        this.ResourceManager.GetValue("eTEXT_IMPORT_ERRORS"),
+                                                        message);
+                this.EZSystem = null;
+                this.importFileName = null;
+                this.Invoker.Invoke(() => this.EventAggregator.GetEvent<SelectImportZoneDataEvent>().Unsubscribe(this.ContinueImportProfile));
+                this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
+            }
         }
 
         public void ContinueImportProfile(SelectImportZoneDataPayload incPayload)
@@ -1668,6 +1685,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.ProgressLabel = string.Format("{0} {1}", string.Format(this.ResourceManager.GetValue("eTEXT_DUPLICATING_PROFILE"), sourceProfile.Name), sourceProfile.Coordinator.Device.FullDescription);
             this.progressBarTimer.Interval = PROFILE_TIME_INTERVAL;
             this.CompletionMessage = string.Empty;
+            // The report list is shared between runs, so it is cleared here as well.
+            this.updatedMemberValues.Clear();
             this.ExportOrImportInProgress = true;
             this.EZSystem = system;
             IDevice device = sourceProfile.Device;
