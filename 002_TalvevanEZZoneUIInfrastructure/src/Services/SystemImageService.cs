@@ -1476,25 +1476,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     return false;
                 });
             });
-            try
-            {
-                XDocument xDocument = this.FileService.GetConfigFromFile(this.importFileName);
-                this.CheckSystemImageFormat(SelectImportZoneDataPayloadType.Profile_Import, xDocument, device);
-            }
-            catch (Exception e)
-            {
-                this.Logger.Log("Unable to get configuration from file" + e.ToString(), Category.Exception, Priority.High);
-                string message = string.Format("{0} {1}", this.ResourceManager.GetValue("eTEXT_ERRORS_IMPORTING"), this.importFileName);
-                MessagePayload messagePayload = new MessagePayload(
-                                                        MessageState.Load,
-                                                        MessageType.Error,
-                                                        this.ResourceManager.GetValue("eTEXT_IMPORT_ERRORS"),
-                                                        message);
-                this.EZSystem = null;
-                this.importFileName = null;
-                this.Invoker.Invoke(() => this.EventAggregator.GetEvent<SelectImportZoneDataEvent>().Unsubscribe(this.ContinueImportProfile));
-                this.Invoker.Invoke(() => { this.EventAggregator.GetEvent<MessageEvent>().Publish(messagePayload); });
-            }
+            XDocument xDocument = this.FileService.GetConfigFromFile(this.importFileName);
+            this.CheckSystemImageFormat(SelectImportZoneDataPayloadType.Profile_Import, xDocument, device);
         }
 
         public void ContinueImportProfile(SelectImportZoneDataPayload incPayload)
