@@ -1682,6 +1682,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.ProgressLabel = string.Format("{0} {1}", string.Format(this.ResourceManager.GetValue("eTEXT_DUPLICATING_PROFILE"), sourceProfile.Name), sourceProfile.Coordinator.Device.FullDescription);
             this.progressBarTimer.Interval = PROFILE_TIME_INTERVAL;
             this.CompletionMessage = string.Empty;
+            // The report list is shared between runs, so it is cleared here as well.
+            this.updatedMemberValues.Clear();
             this.ExportOrImportInProgress = true;
             this.EZSystem = system;
             IDevice device = sourceProfile.Device;
