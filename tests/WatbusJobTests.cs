@@ -596,6 +596,28 @@ namespace TalvevanEZZone.Tests
         }
 
         /// <summary>
+        /// Four empty zones hold the queue past the 5 s a blocking read waits; that read's
+        /// answer comes late, and the next read still waits for its own.
+        /// </summary>
+        [Fact]
+        public void ReadAfterATimedOutReadGetsItsOwnValue()
+        {
+            IWatbusData connection = WatbusFactory.GetWatbusConnection(InterfaceType.Ethernet, fixture.Location);
+            try
+            {
+                connection.DiscoverDevices(Controller, 3, 6);
+                Assert.Throws<ApplicationException>(() => connection.GetValue(Controller, 1, 1, 1, 3));
+                Assert.True(WaitFor(() => connection.TotalPendingRequests == 0));
+
+                Assert.Equal("PM6C1CA-AAAAAAA", connection.GetValue(Controller, 1, 1, 1, 9).ValueAsString);
+            }
+            finally
+            {
+                connection.CloseSync(false);
+            }
+        }
+
+        /// <summary>
         /// Starts a request whose callback hands its status to the given action, and waits for
         /// it. The status is copied, since the connection reuses it once the callback returns.
         /// </summary>

@@ -31,8 +31,10 @@ namespace Talvevan.EZZone.Watbus.Connection
 
     internal List<int> SyncGet(DeviceType deviceType, int zoneId, int classId)
     {
-      // Cleared before sending so a failed call cannot return the list from an earlier call.
+      // Cleared before sending so a failed call cannot return the list from an earlier call, nor
+      // the signal of a reply that came after its caller timed out.
       this.listOfInts = null;
+      this.waitForCompletion.Reset();
 
       try
       {

@@ -30,8 +30,10 @@ namespace Talvevan.EZZone.Watbus.Connection
 
     internal List<int> SyncGet(DeviceType deviceType, int zoneId, int classId)
     {
-      // Reset before sending so a failed call cannot return a stale list.
+      // Reset before sending so a failed call cannot return a stale list, nor the signal of a
+      // reply that came after its caller timed out.
       this.listOfInts = null;
+      this.waitForCompletion.Reset();
 
       try
       {

@@ -29,6 +29,8 @@ namespace Talvevan.EZZone.Watbus.Connection
 
     internal int SyncGet(DeviceType deviceType, int zoneId, int classId)
     {
+      // A reply that came after its caller timed out left the handle set.
+      this.waitForCompletion.Reset();
       try
       {
         this.AsyncGet(deviceType, zoneId, classId, this.ResponseHandler);

@@ -33,8 +33,10 @@ namespace Talvevan.EZZone.Watbus.Connection
 
     internal List<int> SyncGet(DeviceType deviceType, int zoneId)
     {
-      // Cleared first so that an earlier result is never returned for a failed call.
+      // Cleared first so that an earlier result, or the signal of a reply that came after its
+      // caller timed out, is never returned for a failed call.
       this.listOfInts = null;
+      this.waitForCompletion.Reset();
 
       try
       {

@@ -81,8 +81,10 @@ namespace Talvevan.EZZone.Watbus.Connection
 
         internal WatbusAttributes SyncGet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId)
         {
-            // Cleared first so no result from an earlier call survives into this one.
+            // Cleared first so no result or signal from an earlier call, such as a reply that came
+            // after its caller timed out, survives into this one.
             this.watbusAttributes = null;
+            waitForCompletion.Reset();
 
             try
             {
