@@ -187,6 +187,8 @@ namespace TalvevanEZZone.Tests
                 // Zones already found are answered from what discovery keeps.
                 Assert.Equal("PM3R1CA-AAAAAAA", connection.DiscoverDevicesSync(Controller, 1, 2)[2].partNumber);
                 Assert.Equal(new[] { 1, 2 }, ((ILabVIEW)connection).sDiscoverDevices(Controller, 1, 2).Keys.OrderBy(z => z));
+                // Only the range's own zones count: zone 1 stays out, and zone 3 is waited for.
+                Assert.Equal(new[] { 2 }, ((ILabVIEW)connection).sDiscoverDevices(Controller, 2, 3).Keys);
             }
             finally
             {

@@ -128,22 +128,23 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             DeviceData d;
 
-            // busPopulation is keyed by DeviceHash and holds every device type. It is not filtered
-            // by Type or by the zone range here, so every known device is copied into the result.
-            // The result is keyed by zone only, so two known devices on one zone under different
-            // types make Add throw.
+            // busPopulation is keyed by DeviceHash and holds every device type. Only the known
+            // devices of this Type within the zone range are copied into the result.
             foreach (int i in busPopulation.Keys)
             {
                 d = busPopulation[i];
-                sListOfDevices.Add(d.DeviceParameters.zone, d.DeviceParameters);
+                if (d.DeviceParameters.deviceType == Type && d.DeviceParameters.zone >= ZoneIdBegin && d.DeviceParameters.zone <= ZoneIdEnd)
+                {
+                    sListOfDevices.Add(d.DeviceParameters.zone, d.DeviceParameters);
+                }
             }
 
-            // The initial permit count is the number of devices already known, and the maximum is
-            // the number of zones in the range. Semaphore rejects an initial count above its
-            // maximum, so busPopulation.Count must not exceed numZones. Each Joined or NotOnBus
-            // event then releases one more permit. For example, with a range of 1 to 8 and 2 known
-            // devices, 2 permits exist at the start and the loop below takes all 8.
-            semDiscovery = new Semaphore(busPopulation.Count, numZones);
+            // The initial permit count is the number of those known devices, and the maximum is
+            // the number of zones in the range. Their Joined events find them already in the
+            // result, so Add throws and releases no permit; each other zone's Joined or NotOnBus
+            // event releases one. For example, with a range of 1 to 8 and 2 known devices in it,
+            // 2 permits exist at the start and the loop below takes all 8.
+            semDiscovery = new Semaphore(sListOfDevices.Count, numZones);
 
             // The caller's handlers are set aside and replaced for the duration of the call.
             // Subscribers therefore see no discovery events while this method runs.
@@ -151,7 +152,18 @@ namespace Talvevan.EZZone.Watbus.Connection
             DeviceLeftBus = new WatbusEventHandler(LabVIEWConnection_DeviceLeftBus);
             DeviceNotOnBus = new WatbusEventHandler(LabVIEWConnection_DeviceNotOnBus);
 
-            DiscoverDevices(Type, ZoneIdBegin, ZoneIdEnd);
+            try
+            {
+                DiscoverDevices(Type, ZoneIdBegin, ZoneIdEnd);
+            }
+            catch
+            {
+                // The saved handlers are put back when DiscoverDevices refuses the range.
+                DeviceJoinedBus = localDeviceJoinedBus;
+                DeviceLeftBus = localDeviceLeftBus;
+                DeviceNotOnBus = localDeviceNotOnBus;
+                throw;
+            }
 
             // Blocks with no timeout until numZones permits have been taken. Completion depends on
             // every zone in the range producing a Joined or NotOnBus event.
@@ -160,7 +172,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 semDiscovery.WaitOne();
             }
 
-            // The saved handlers are put back only on this normal path.
+            // The saved handlers are put back on the normal path too.
             DeviceJoinedBus = localDeviceJoinedBus;
             DeviceLeftBus = localDeviceLeftBus;
             DeviceNotOnBus = localDeviceNotOnBus;
@@ -1514,7 +1526,17 @@ namespace Talvevan.EZZone.Watbus.Connection
                 responseCalls.Clear(); 
                 eventCalls.Clear();     
 
-                DiscoverDevices(deviceType, startingZone, endingZone);
+                try
+                {
+                    DiscoverDevices(deviceType, startingZone, endingZone);
+                }
+                catch
+                {
+                    // The caller's handlers are put back when DiscoverDevices refuses the range.
+                    DeviceJoinedBus = localDeviceJoinedBus;
+                    DeviceNotOnBus = localDeviceNotOnBus;
+                    throw;
+                }
 
                 // Waits at most 30 seconds. For a new device the Joined event fires only after its
                 // function codes come back, so the wait spans two round trips. Zones still
@@ -1531,7 +1553,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     deviceList.Add(zone, busPopulation[DeviceHash(deviceType, zone)].DeviceParameters);
                 }
             }
-            // The caller's handlers are restored only on this normal path.
+            // The caller's handlers are restored on the normal path too.
             DeviceJoinedBus = localDeviceJoinedBus;
             DeviceNotOnBus = localDeviceNotOnBus;
 
