@@ -414,8 +414,8 @@ namespace Talvevan.EZZone.Watbus.Connection
             int zone;
             if (address <= 3)
             {
-                //  PC
-                zone = address;
+                //  PC: address 0 maps back to zone 1, as GetAddress maps it.
+                zone = address + 1;
             }
             else if (address <= 11)
             {

@@ -374,7 +374,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         {
             if (address <= 3)
             {
-                return address;
+                return address + 1;
             }
             else if (address <= 11)
             {
