@@ -256,9 +256,9 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// </summary>
         private static void AvailableLocations_CollectionChanged(object sender, EventArgs e)
         {
-            // Only lockAllAvailableLocations is taken, although myDiscoveredLocations is rebuilt
-            // too. The AllDiscoveredLocations getter uses a different lock.
+            // Both lists are rebuilt, so both locks are taken, each the one its getter uses.
             lock (lockAllAvailableLocations)
+            lock (lockAllDiscoveredLocations)
             {
                 myAvailableLocations.Clear();
                 myDiscoveredLocations.Clear();
