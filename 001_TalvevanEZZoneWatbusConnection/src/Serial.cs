@@ -32,8 +32,9 @@ namespace Talvevan.EZZone.Watbus.Connection
         private static string dllLocation;
         private static string dllName;
         /// <summary>
-        /// Handle from LoadLibrary; set only by Init, or again by CanOpenPort when the CanOpen
-        /// export is not found.
+        /// Handle from LoadLibrary; set by Init, by each instance, which takes its own reference
+        /// and releases it in Cleanup, or again by CanOpenPort when the CanOpen export is not
+        /// found.
         /// </summary>
         private static IntPtr pDll;
 
@@ -98,10 +99,12 @@ namespace Talvevan.EZZone.Watbus.Connection
             try
             {
                 // A non-empty DllLocation means Init has already loaded the library by path into
-                // pDll. An empty one uses the DllImport classes. DllLocation must be set before
-                // this line, or Length throws on null.
+                // pDll; this instance takes its own reference, which Cleanup releases. An empty
+                // one uses the DllImport classes. DllLocation must be set before this line, or
+                // Length throws on null.
                 if (DllLocation.Length > 0)
                 {
+                    pDll = Kernel.LoadLibrary(DllLocation + Serial.dllName);
                     //              use LoadLibrary to load the DLL file from the specified location
                     WatbusInit watbusInit = (WatbusInit)Marshal.GetDelegateForFunctionPointer(Kernel.GetProcAddress(pDll, "WatbusLink_Init"), typeof(WatbusInit));
                     if (watbusInit != null)
@@ -136,6 +139,9 @@ namespace Talvevan.EZZone.Watbus.Connection
             {
                 Results = -1;
                 portOpen = false;
+                // The response thread started above has no port to serve.
+                processResponseThreadRunning = false;
+                waitForResponse.Set();
                 // Wrapped so callers see one exception type for any native-load or call failure.
                 throw new System.ApplicationException("Error trying to call WatbusLink.WatbusLink_Init", e);
             }
@@ -145,6 +151,8 @@ namespace Talvevan.EZZone.Watbus.Connection
             {
                 //              if there was an error starting the port then set our reference and return
                 portOpen = false;
+                processResponseThreadRunning = false;
+                waitForResponse.Set();
                 // A nonzero result leaves the instance closed without throwing; SendPacket then
                 // does nothing.
                 return;
@@ -237,8 +245,8 @@ namespace Talvevan.EZZone.Watbus.Connection
                     {
                         watbusUnInit();
                     }
-                    // Frees the shared module handle even though other instances or CanOpenPort
-                    // may still use pDll.
+                    // Releases the reference the constructor took; Init's own keeps the library
+                    // loaded for the other instances and CanOpenPort.
                     Kernel.FreeLibrary(pDll);
                 }
                 else
@@ -489,7 +497,8 @@ namespace Talvevan.EZZone.Watbus.Connection
                 catch (Exception e)
                 {
                     results = 0;
-                    // A native failure is rethrown, which stops the finder thread's scan.
+                    // A native failure is rethrown; the finder thread counts the port as not
+                    // openable.
                     throw new System.ApplicationException("Error trying to call WatbusLink_CanOpen(portNumber)", e);
                 }
             }
@@ -549,8 +558,17 @@ namespace Talvevan.EZZone.Watbus.Connection
 
 
                 // Ports this process already has open probably fail this check, so they drop out
-                // of the list.
-                if (CanOpenPort(portName))
+                // of the list, as do ports the native check fails on or whose number does not fit
+                // in a byte.
+                bool canOpen = false;
+                try
+                {
+                    canOpen = CanOpenPort(portName);
+                }
+                catch (ApplicationException)
+                {
+                }
+                if (canOpen)
                 {
                     WatbusLocation device = new WatbusLocation(InterfaceType.Serial, portName, "COM" + portName, "COM" + portName, "");
                     list.Add(device);

@@ -208,6 +208,8 @@ namespace Talvevan.EZZone.Watbus.Connection
             {
                 if (DllLocation.Length > 0)
                 {
+                    // This instance takes its own reference to the library, which Cleanup releases.
+                    pDll = Kernel.LoadLibrary(DllLocation + dllName);
                     // The node address 3 is passed the same way in both branches.
                     USBInit init = (USBInit)Marshal.GetDelegateForFunctionPointer(Kernel.GetProcAddress(pDll, "UsbLink_Init"), typeof(USBInit));
                     if (init != null)
@@ -224,11 +226,18 @@ namespace Talvevan.EZZone.Watbus.Connection
             {
                 retVal = 0;
 				portOpen = false;
+                // The threads started above have no port to serve.
+                processRequestThreadRunning = false;
+                processResponseThreadRunning = false;
+                waitForResponse.Set();
                 throw new ApplicationException("Error trying to call UsbLink64.UsbLink_Init", ex); 
             }
             if (retVal != 0)
             {
 				portOpen = false;
+                processRequestThreadRunning = false;
+                processResponseThreadRunning = false;
+                waitForResponse.Set();
             }
             else
             {
@@ -284,6 +293,8 @@ namespace Talvevan.EZZone.Watbus.Connection
                     if (unInit != null)
                         unInit( (byte)myPortNumber );
 
+                    // Releases the reference the constructor took; Init's own keeps the library
+                    // loaded for the other ports and the port finder.
                     Kernel.FreeLibrary(pDll);
                 }
                 else
