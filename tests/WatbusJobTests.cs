@@ -530,6 +530,17 @@ namespace TalvevanEZZone.Tests
 
             Assert.Equal(CallbackStatus.CompletedSuccessfully, status.Status);
             Assert.Equal(1, zone);
+
+            // A zone that never answers after the reset is not reported as reset, after about 20 s.
+            IWatbusData connection = WatbusFactory.GetWatbusConnection(InterfaceType.Ethernet, fixture.Location);
+            try
+            {
+                Assert.Equal(CallbackStatus.Incomplete, Await(reply => connection.ResetDevice(Controller, 3, (z, s) => reply(s)), 30000).Status);
+            }
+            finally
+            {
+                connection.CloseSync(false);
+            }
         }
 
         [Fact]
@@ -623,7 +634,7 @@ namespace TalvevanEZZone.Tests
         /// Starts a request whose callback hands its status to the given action, and waits for
         /// it. The status is copied, since the connection reuses it once the callback returns.
         /// </summary>
-        private static CallbackStatusInfo Await(Action<Action<CallbackStatusInfo>> request)
+        private static CallbackStatusInfo Await(Action<Action<CallbackStatusInfo>> request, int timeout = 8000)
         {
             CallbackStatusInfo result = null;
             ManualResetEvent done = new ManualResetEvent(false);
@@ -632,7 +643,7 @@ namespace TalvevanEZZone.Tests
                 result = new CallbackStatusInfo(s.Status, null, s.Message);
                 done.Set();
             });
-            Assert.True(done.WaitOne(8000), "the callback did not come");
+            Assert.True(done.WaitOne(timeout), "the callback did not come");
             return result;
         }
 

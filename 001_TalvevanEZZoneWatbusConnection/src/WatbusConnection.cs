@@ -2146,7 +2146,8 @@ namespace Talvevan.EZZone.Watbus.Connection
                 {
                     this.DeviceChanged(true);                                                    
                 }
-                // Probes until the device answers, and calls back once it has or on the last pass.
+                // Probes until the device answers, and calls back once it has or, as timed out,
+                // on the last pass.
                 if (!this.resetDeviceOnline && i < RESET_MAX_CHECKS - 1)
                 {
                     // Probe read of class 1, instance 1, member 1. Its answer sets
@@ -2156,7 +2157,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 }
                 else
                 {
-                    this.resetCallback(this.resettingZone, new CallbackStatusInfo(CallbackStatus.CompletedSuccessfully, null, String.Empty));
+                    this.resetCallback(this.resettingZone, this.resetDeviceOnline ? new CallbackStatusInfo(CallbackStatus.CompletedSuccessfully, null, String.Empty) : new CallbackStatusInfo(CallbackStatus.Incomplete, null, "Time out"));
                     this.resetting = false;
                     this.resetCallback = null;
                     return;
