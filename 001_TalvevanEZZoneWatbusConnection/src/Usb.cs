@@ -577,10 +577,11 @@ namespace Talvevan.EZZone.Watbus.Connection
                 string portDescription = portDescBuffer.ToString();
                 if (!string.IsNullOrEmpty(portDescription))
                 {
-                    portDescription = portDescription.Substring(0, portDescription.IndexOf("SN:"));
+                    if (portDescription.Contains("SN:"))
+                        portDescription = portDescription.Substring(0, portDescription.IndexOf("SN:"));
                     // The index is zero based internally and one based for display: index 0 shows
                     // as "1: ...". The display text keeps the full description. The stored
-                    // description is cut before "SN:".
+                    // description is cut before "SN:", where it holds one.
                     string location = string.Format("{0}: {1}", port + 1, portDescBuffer.ToString());
                     currentAvailableLocations.Add(new WatbusLocation(InterfaceType.Usb, port.ToString(), location, location, portDescription));
                 }
