@@ -620,7 +620,8 @@ namespace TalvevanEZZone.Tests
             {
                 connection.DiscoverDevices(Controller, 3, 6);
                 Assert.Throws<ApplicationException>(() => connection.GetValue(Controller, 1, 1, 1, 3));
-                Assert.True(WaitFor(() => connection.TotalPendingRequests == 0));
+                // A read queued behind it calls back once that late answer has been handled.
+                Await(reply => connection.GetValue(Controller, 1, 1, 1, 3, (a, s) => reply(s)));
 
                 Assert.Equal("PM6C1CA-AAAAAAA", connection.GetValue(Controller, 1, 1, 1, 9).ValueAsString);
             }
