@@ -36,6 +36,8 @@ namespace TalvevanEZZone.Tests
             try
             {
                 DiscoverAndRead(bus);
+                // The native library drives one port at a time, so a second one fails to start.
+                Assert.Null(WatbusFactory.GetWatbusConnection(InterfaceType.Serial, "2"));
             }
             finally
             {

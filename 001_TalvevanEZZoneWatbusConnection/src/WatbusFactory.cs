@@ -193,9 +193,8 @@ namespace Talvevan.EZZone.Watbus.Connection
                         if (Enet.CanOpenPort(myLocation.Location))
                         {
                             myLink = new Enet(myLocation.Location);
-                            // Ethernet links are checked for IsOpen, and a link that failed to
-                            // open is dropped rather than wrapped. USB and serial links are
-                            // wrapped without this check.
+                            // A link that failed to open is dropped rather than wrapped, as
+                            // for USB and serial.
                             if (myLink.IsOpen)
                             {
                                 myData = new WatbusConnection(myLink);
@@ -216,7 +215,10 @@ namespace Talvevan.EZZone.Watbus.Connection
                             if (Usb.CanOpenPort(myLocation.Location))
                             {
                                 myLink = new Usb(myLocation.Location);
-                                myData = new WatbusConnection(myLink);
+                                if (myLink.IsOpen)
+                                {
+                                    myData = new WatbusConnection(myLink);
+                                }
                             }
                         }
                     }
@@ -229,7 +231,10 @@ namespace Talvevan.EZZone.Watbus.Connection
                             if (Serial.CanOpenPort(myLocation.Location))
                             {
                                 myLink = new Serial(myLocation.Location);
-                                myData = new WatbusConnection(myLink);
+                                if (myLink.IsOpen)
+                                {
+                                    myData = new WatbusConnection(myLink);
+                                }
                             }
                         }
                     }
