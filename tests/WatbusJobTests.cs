@@ -187,6 +187,8 @@ namespace TalvevanEZZone.Tests
                 // Zones already found are answered from what discovery keeps.
                 Assert.Equal("PM3R1CA-AAAAAAA", connection.DiscoverDevicesSync(Controller, 1, 2)[2].partNumber);
                 Assert.Equal(new[] { 1, 2 }, ((ILabVIEW)connection).sDiscoverDevices(Controller, 1, 2).Keys.OrderBy(z => z));
+                // Only the range's own zones count: zone 1 stays out, and zone 3 is waited for.
+                Assert.Equal(new[] { 2 }, ((ILabVIEW)connection).sDiscoverDevices(Controller, 2, 3).Keys);
             }
             finally
             {
@@ -528,6 +530,17 @@ namespace TalvevanEZZone.Tests
 
             Assert.Equal(CallbackStatus.CompletedSuccessfully, status.Status);
             Assert.Equal(1, zone);
+
+            // A zone that never answers after the reset is not reported as reset, after about 20 s.
+            IWatbusData connection = WatbusFactory.GetWatbusConnection(InterfaceType.Ethernet, fixture.Location);
+            try
+            {
+                Assert.Equal(CallbackStatus.Incomplete, Await(reply => connection.ResetDevice(Controller, 3, (z, s) => reply(s)), 30000).Status);
+            }
+            finally
+            {
+                connection.CloseSync(false);
+            }
         }
 
         [Fact]
@@ -596,10 +609,33 @@ namespace TalvevanEZZone.Tests
         }
 
         /// <summary>
+        /// Four empty zones hold the queue past the 5 s a blocking read waits; that read's
+        /// answer comes late, and the next read still waits for its own.
+        /// </summary>
+        [Fact]
+        public void ReadAfterATimedOutReadGetsItsOwnValue()
+        {
+            IWatbusData connection = WatbusFactory.GetWatbusConnection(InterfaceType.Ethernet, fixture.Location);
+            try
+            {
+                connection.DiscoverDevices(Controller, 3, 6);
+                Assert.Throws<ApplicationException>(() => connection.GetValue(Controller, 1, 1, 1, 3));
+                // A read queued behind it calls back once that late answer has been handled.
+                Await(reply => connection.GetValue(Controller, 1, 1, 1, 3, (a, s) => reply(s)));
+
+                Assert.Equal("PM6C1CA-AAAAAAA", connection.GetValue(Controller, 1, 1, 1, 9).ValueAsString);
+            }
+            finally
+            {
+                connection.CloseSync(false);
+            }
+        }
+
+        /// <summary>
         /// Starts a request whose callback hands its status to the given action, and waits for
         /// it. The status is copied, since the connection reuses it once the callback returns.
         /// </summary>
-        private static CallbackStatusInfo Await(Action<Action<CallbackStatusInfo>> request)
+        private static CallbackStatusInfo Await(Action<Action<CallbackStatusInfo>> request, int timeout = 8000)
         {
             CallbackStatusInfo result = null;
             ManualResetEvent done = new ManualResetEvent(false);
@@ -608,7 +644,7 @@ namespace TalvevanEZZone.Tests
                 result = new CallbackStatusInfo(s.Status, null, s.Message);
                 done.Set();
             });
-            Assert.True(done.WaitOne(8000), "the callback did not come");
+            Assert.True(done.WaitOne(timeout), "the callback did not come");
             return result;
         }
 
