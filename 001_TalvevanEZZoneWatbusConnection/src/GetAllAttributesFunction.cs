@@ -35,6 +35,8 @@ namespace Talvevan.EZZone.Watbus.Connection
     /// </summary>
     internal WatbusAttributes SyncGet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId)
     {
+      // A reply that came after an earlier call timed out left the handle set.
+      this.waitForCompletion.Reset();
       // Reset so that a failed call cannot return attributes from a previous call.
       this.watbusAttributes = null;
 

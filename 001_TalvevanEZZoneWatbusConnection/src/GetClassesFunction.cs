@@ -54,6 +54,8 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <remarks>Use this in a test situation or by a utility and not by an application</remarks>
         internal Dictionary<int, WatbusAttributes> SyncGet(DeviceType deviceType, int zoneId, int classId, int instanceId, eTemperatureUnits temperatureUnits)
         {
+            // A reply that came after an earlier call timed out left the handle set.
+            waitForCompletion.Reset();
             // Cleared so a failed call never returns an earlier call's result.
             myWatbusAttributes = null;
 

@@ -34,6 +34,8 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// </summary>
         internal WatbusAttributes SyncGet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, AttributeId attribute)
         {
+            // A reply that came after an earlier call timed out left the handle set.
+            this.waitForCompletion.Reset();
             // Cleared so a failed call never returns an earlier call's result.
             this.watbusAttributes = null;
 

@@ -216,6 +216,9 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="value">the value you wish to set in the device</param>
         public void SyncSet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, DataRepresentation representation, long value)
         {
+            // A reply that came after an earlier call timed out left the handle set; every SyncSet
+            // shares it.
+            waitForCompletion.Reset();
             // The empty catch only rethrows with the original stack. Argument errors from AsyncSet
             // reach the caller before any wait.
             try
@@ -255,6 +258,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="value">the value you wish to set in the device</param>
         public void SyncSet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, DataRepresentation representation, long value, eTemperatureUnits temperatureUnits)
         {
+            waitForCompletion.Reset();
             // Same as the overload above, but passes the caller's temperature units.
             try
             {
@@ -384,6 +388,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="value">the value you wish to set in the device</param>
         public void SyncSet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, DataRepresentation representation, float value)
         {
+            waitForCompletion.Reset();
             try
             {
                 AsyncSet(deviceType, zoneId, classId, instanceId, memberId, representation, value, eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE, ResponseHandler);
@@ -416,6 +421,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="value">the value you wish to set in the device</param>
         public void SyncSet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, DataRepresentation representation, float value, eTemperatureUnits temperatureUnits)
         {
+            waitForCompletion.Reset();
             try
             {
                 AsyncSet(deviceType, zoneId, classId, instanceId, memberId, representation, value, temperatureUnits, ResponseHandler);
@@ -560,6 +566,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="value">the value you wish to set in the device</param>
         public void SyncSet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, DataRepresentation representation, String value)
         {
+            waitForCompletion.Reset();
             try
             {
                 AsyncSet(deviceType, zoneId, classId, instanceId, memberId, representation, value, eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE, ResponseHandler);
@@ -591,6 +598,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="value">the value you wish to set in the device</param>
         public void SyncSet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, DataRepresentation representation, String value, eTemperatureUnits temperatureUnits)
         {
+            waitForCompletion.Reset();
             try
             {
                 AsyncSet(deviceType, zoneId, classId, instanceId, memberId, representation, value, temperatureUnits, ResponseHandler);
@@ -706,6 +714,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="value">the value you wish to set in the device</param>
         public void SyncSet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, DataRepresentation representation, Cmi value)
         {
+            waitForCompletion.Reset();
             try
             {
                 AsyncSet(deviceType, zoneId, classId, instanceId, memberId, representation, value, eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE, ResponseHandler);
@@ -737,6 +746,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <param name="value">the value you wish to set in the device</param>
         public void SyncSet(DeviceType deviceType, int zoneId, int classId, int instanceId, int memberId, DataRepresentation representation, Cmi value, eTemperatureUnits temperatureUnits)
         {
+            waitForCompletion.Reset();
             try
             {
                 AsyncSet(deviceType, zoneId, classId, instanceId, memberId, representation, value, temperatureUnits, ResponseHandler);
@@ -876,6 +886,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
         public void SyncSet(DeviceType deviceType, int zone, int classId, int instance, int member, DataRepresentation representation, List<int> value)
         {
+            waitForCompletion.Reset();
             try
             {
                 AsyncSet(deviceType, zone, classId, instance, member, representation, value, eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE, ResponseHandler);
@@ -898,6 +909,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         }
         public void SyncSet(DeviceType deviceType, int zone, int classId, int instance, int member, DataRepresentation representation, List<int> value, eTemperatureUnits temperatureUnits)
         {
+            waitForCompletion.Reset();
             try
             {
                 AsyncSet(deviceType, zone, classId, instance, member, representation, value, temperatureUnits, ResponseHandler);
