@@ -1,4 +1,3 @@
-using Talvevan.EZZone.Watbus.Platform;
 using System;
 using System.Collections.Generic;
 using System.Linq;

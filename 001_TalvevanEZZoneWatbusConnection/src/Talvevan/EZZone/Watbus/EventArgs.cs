@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using Talvevan.EZZone.Watbus.BusLayer;
 using Talvevan.EZZone.Watbus.Connection;
 
 namespace Talvevan.EZZone.Watbus
