@@ -193,7 +193,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                         else
                         {
                             UTF8Encoding encoding = new UTF8Encoding();
-                            StringBuilder test = new StringBuilder();
+                            StringBuilder builder = new StringBuilder();
                             byte[] buffer = new byte[num_chars];
                             // All num_chars bytes are consumed, but the last one is never copied,
                             // so it stays zero in the buffer. With a count of 4 and the bytes 'a'
@@ -207,7 +207,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
                             // Any NUL characters that survive decoding, including embedded ones,
                             // are stripped from the string.
-                            memberAttributes.ValueAsString = test.Append(encoding.GetChars(buffer)).ToString().Replace("\0", "");
+                            memberAttributes.ValueAsString = builder.Append(encoding.GetChars(buffer)).ToString().Replace("\0", "");
                             break;
                         }
                     }

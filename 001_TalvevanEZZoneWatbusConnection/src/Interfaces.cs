@@ -469,7 +469,7 @@ namespace Talvevan.EZZone.Watbus.Connection
         /// <summary>
         /// Reads every member of one class instance and returns them keyed by member id.
         /// </summary>
-        void GetAllMembers(DeviceType deviceType, int zonIde, int classId, int instanceId, GetAllMembersResponse getAllMembersResponse);
+        void GetAllMembers(DeviceType deviceType, int zoneId, int classId, int instanceId, GetAllMembersResponse getAllMembersResponse);
 
         /// <summary>
         /// Reads all attributes of a single member.

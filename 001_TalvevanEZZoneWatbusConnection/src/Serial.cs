@@ -655,8 +655,8 @@ namespace Talvevan.EZZone.Watbus.Connection
                         if (packetCounter > 10)
                         {
                             DateTime now = DateTime.Now;
-                            TimeSpan nowMinustLastRequestTime = now.Subtract(lastRequestTime);
-                            requestTime = new TimeSpan(nowMinustLastRequestTime.Ticks);
+                            TimeSpan nowMinusLastRequestTime = now.Subtract(lastRequestTime);
+                            requestTime = new TimeSpan(nowMinusLastRequestTime.Ticks);
                             averageRequestTime = new TimeSpan(((requestTime.Ticks / packetCounter) + (typicalRequestTime.Ticks * 10)) / 11);
                             typicalRequestTime = averageRequestTime;
                             lastRequestTime = DateTime.Now;

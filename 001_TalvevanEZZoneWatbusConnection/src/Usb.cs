@@ -589,23 +589,23 @@ namespace Talvevan.EZZone.Watbus.Connection
             }
             bool lockTaken = false;
             bool locationsChanged;
-            List<WatbusLocation> addedDevices;
             List<WatbusLocation> removedDevices;
+            List<WatbusLocation> addedDevices;
             try
             {
                 Monitor.Enter(availableDevices = Usb.availableDevices, ref lockTaken);
                 locationsChanged = false;
-                addedDevices = availableDevices.Except(currentAvailableLocations).ToList();
-                removedDevices = currentAvailableLocations.Except(availableDevices).ToList();
-                if (removedDevices.Count > 0)
-                {
-                    foreach (WatbusLocation availableLocation in removedDevices)
-                        availableDevices.Add(availableLocation);
-                    locationsChanged = true;
-                }
+                removedDevices = availableDevices.Except(currentAvailableLocations).ToList();
+                addedDevices = currentAvailableLocations.Except(availableDevices).ToList();
                 if (addedDevices.Count > 0)
                 {
                     foreach (WatbusLocation availableLocation in addedDevices)
+                        availableDevices.Add(availableLocation);
+                    locationsChanged = true;
+                }
+                if (removedDevices.Count > 0)
+                {
+                    foreach (WatbusLocation availableLocation in removedDevices)
                         availableDevices.Remove(availableLocation);
                     locationsChanged = true;
                 }
