@@ -39,14 +39,14 @@ namespace Talvevan.EZZone.Watbus.Connection
             }
 
             byte function = 1;
-            byte WatbusDeviceType = 23;
+            byte WatbusFunctionCode = 23;
             byte WatbusSubFunction = 1;
-            // Request layout, five bytes: function 1, device type 23, sub-function 1, function
+            // Request layout, five bytes: function 1, function code 23, sub-function 1, function
             // block, starting instance.
             byte[] packet =
                 {
                 function,				//	Function number
-				WatbusDeviceType,	//	Watbus Device type
+				WatbusFunctionCode,	//	Watbus function code
 				WatbusSubFunction,	//	Sub function number
 				(byte)functionBlock,//	Function Block
 				(byte)startingInstance	//	Starting Instance
@@ -54,7 +54,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             // Register first, because the transaction id it returns is sent with the packet and
             // ties the reply back to this response delegate.
-            uint transactionId = connection.RegisterCallback(WatbusDeviceType, WatbusSubFunction, response);
+            uint transactionId = connection.RegisterCallback(WatbusFunctionCode, WatbusSubFunction, response);
 
             link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, transactionId);
         }

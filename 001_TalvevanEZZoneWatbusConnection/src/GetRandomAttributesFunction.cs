@@ -77,7 +77,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             int bufferSize = 4 + members.Count * 3 + attributes.Count;
             byte bufferIndex = 0;
             byte WatbusFunction = 0x01;
-            byte WatbusRepresentation;
+            byte WatbusFunctionCode;
             byte subChannel = 0;
 
 
@@ -86,10 +86,10 @@ namespace Talvevan.EZZone.Watbus.Connection
                 case eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE:
                     // The unit byte is sent in the frame and also passed to RegisterCallback.
                     // These codes differ from the ones the write request uses.
-                    WatbusRepresentation = 0x1d;
+                    WatbusFunctionCode = 0x1d;
                     break;
                 case eTemperatureUnits.eTEMPERATURE_UNITS_CELSIUS:
-                    WatbusRepresentation = 0x1e;
+                    WatbusFunctionCode = 0x1e;
                     break;
                 default:
                     throw new NotImplementedException(string.Format("Temperature units {0} not implemented", temperatureUnits));
@@ -98,11 +98,11 @@ namespace Talvevan.EZZone.Watbus.Connection
             // create the packet send buffer
             byte[] buffer = new byte[bufferSize];
 
-            // Request layout: function, representation, attribute count, attribute ids, member
+            // Request layout: function, function code, attribute count, attribute ids, member
             // count, then class, member and instance for each member. With 2 members and 3
             // attributes the frame is 4 + 2*3 + 3 = 13 bytes.
             buffer[0] = WatbusFunction;
-            buffer[1] = WatbusRepresentation;
+            buffer[1] = WatbusFunctionCode;
             buffer[2] = (byte)attributes.Count;
             bufferIndex = 3;
             foreach (AttributeId attributeId in attributes)
@@ -119,7 +119,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 buffer[bufferIndex++] = (byte)member.MemberId;
                 buffer[bufferIndex++] = (byte)member.InstanceId;
             }
-            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, buffer, connection.RegisterCallback(WatbusRepresentation, subChannel, response));
+            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, buffer, connection.RegisterCallback(WatbusFunctionCode, subChannel, response));
         }
 
         /// <summary>

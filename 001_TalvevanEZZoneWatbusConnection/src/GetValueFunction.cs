@@ -44,18 +44,18 @@ namespace Talvevan.EZZone.Watbus.Connection
             PerformRangeChecks("GetValue", zoneId, classId, instanceId, memberId);
 
             byte function = 1;
-            byte WatbusDeviceType;
+            byte WatbusFunctionCode;
             // The read type's enum value is sent directly as the sub-function byte.
             byte WatbusSubFunction = (byte)readType;
-            // The units choose the device type byte: 3 for native, 19 for Celsius. Any other unit
+            // The units choose the function code byte: 3 for native, 19 for Celsius. Any other unit
             // throws before a callback is registered or a packet sent.
             switch (temperatureUnits)
             {
                 case eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE:
-                    WatbusDeviceType = 3;
+                    WatbusFunctionCode = 3;
                     break;
                 case eTemperatureUnits.eTEMPERATURE_UNITS_CELSIUS:
-                    WatbusDeviceType = 19;
+                    WatbusFunctionCode = 19;
                     break;
                 default:
                     throw new NotImplementedException(String.Format("Temperature units {0} not implemented", temperatureUnits));
@@ -66,7 +66,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             byte[] packet =
                 {
                     function,				//	Function number
-                    WatbusDeviceType,	//	Watbus Device type, send a 19 for celsius temperature or 3 for native temperature
+                    WatbusFunctionCode,	//	Watbus function code, send a 19 for celsius temperature or 3 for native temperature
                     WatbusSubFunction,	//	function number
                     (byte)classId,		//	Class ID of the value you are reading
                     (byte)memberId,		//	Member ID of the value you are reading
@@ -74,7 +74,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 };
 
             // The transaction id has to exist before sending, since it goes out with the packet.
-            uint transactionId = connection.RegisterCallback(WatbusDeviceType, WatbusSubFunction, response);
+            uint transactionId = connection.RegisterCallback(WatbusFunctionCode, WatbusSubFunction, response);
 
             link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, transactionId);
         }

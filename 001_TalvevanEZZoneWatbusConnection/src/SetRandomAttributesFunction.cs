@@ -33,7 +33,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             PerformRangeChecks("SetRandomAttributes", zoneId, 1, 1, 1);
 
             byte watbusFunction = 0x01;
-            byte watbusRepresentation;
+            byte watbusFunctionCode;
             byte subChannel = 0;
 
             // set the temperature byte
@@ -42,10 +42,10 @@ namespace Talvevan.EZZone.Watbus.Connection
                 // This byte goes into the frame and is also handed to RegisterCallback below. Any
                 // other unit throws before anything is built or sent.
                 case eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE:
-                    watbusRepresentation = 0x09;
+                    watbusFunctionCode = 0x09;
                     break;
                 case eTemperatureUnits.eTEMPERATURE_UNITS_CELSIUS:
-                    watbusRepresentation = 0x19;
+                    watbusFunctionCode = 0x19;
                     break;
                 default:
                     throw new NotImplementedException(string.Format("Temperature units {0} not implemented", temperatureUnits));
@@ -57,8 +57,8 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             // add attribute data
             buffer[bufferCount++] = watbusFunction;
-            buffer[bufferCount++] = watbusRepresentation;
-            // Frame layout: function, representation, item count, then for each item its class,
+            buffer[bufferCount++] = watbusFunctionCode;
+            // Frame layout: function, function code, item count, then for each item its class,
             // member, instance, representation and value bytes.
             buffer[bufferCount++] = (byte)members.Count;
 
@@ -157,7 +157,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             // dispatch
             link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply
-                , buffer, connection.RegisterCallback(watbusRepresentation, subChannel, response));
+                , buffer, connection.RegisterCallback(watbusFunctionCode, subChannel, response));
         }
 
         /// <summary>

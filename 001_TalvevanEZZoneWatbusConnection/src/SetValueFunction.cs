@@ -5,7 +5,7 @@ using ExtendedObjectPool;
 namespace Talvevan.EZZone.Watbus.Connection
 {
     /// <summary>
-    /// Writes member values of several types. Every request has the form function 1, device type,
+    /// Writes member values of several types. Every request has the form function 1, function code,
     /// class, member, instance, representation, then the value, with no sub-function byte. The Sync
     /// methods share instance fields for status, so concurrent waits on one instance are not
     /// independent.
@@ -58,9 +58,9 @@ namespace Talvevan.EZZone.Watbus.Connection
             long representationMax=0;
             long representationMin=0;
             byte Function = 1;
-            // Every set request uses device type 4 for native units and 20 for Celsius. Other
+            // Every set request uses function code 4 for native units and 20 for Celsius. Other
             // units throw before anything is sent.
-            byte WatbusDeviceType;
+            byte WatbusFunctionCode;
             // Sub-function 0 is only handed to RegisterCallback and is never written into the
             // packet.
             byte WatbusSubFunction = 0;
@@ -69,10 +69,10 @@ namespace Talvevan.EZZone.Watbus.Connection
             switch(temperatureUnits)
             {
                 case eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE:
-                    WatbusDeviceType = 4;
+                    WatbusFunctionCode = 4;
                     break;
                 case eTemperatureUnits.eTEMPERATURE_UNITS_CELSIUS:
-                    WatbusDeviceType = 20;
+                    WatbusFunctionCode = 20;
                     break;
                 default:
                     throw new NotImplementedException(String.Format("Temperature units {0} not implemented", temperatureUnits));
@@ -148,7 +148,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             // assume a little-endian host, where byte 0 is the least significant.
             Byte[] valueInBytes=BitConverter.GetBytes(Value);
             packet[0] = Function;	//	Function number
-            packet[1] = WatbusDeviceType;	//	Watbus Device type
+            packet[1] = WatbusFunctionCode;	//	Watbus function code
             packet[2] = (byte)classId;		//	Class ID
             packet[3] = (byte)memberId;		//	Member ID
             packet[4] = (byte)instanceId;	//	Instance ID
@@ -200,7 +200,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             
 
             // Register first, because the returned transaction id is sent with the packet.
-            uint transactionId=connection.RegisterCallback(WatbusDeviceType, WatbusSubFunction, response);
+            uint transactionId=connection.RegisterCallback(WatbusFunctionCode, WatbusSubFunction, response);
 
             link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, transactionId);
         }
@@ -335,7 +335,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             // A float always takes four value bytes, so the packet is a fixed 6 + 4 = 10 bytes.
             int packetSize = 10;
             byte Function = 1;
-            byte WatbusDeviceType;
+            byte WatbusFunctionCode;
             byte WatbusSubFunction = 0;
             byte[] packet = new byte[packetSize];
             // BitConverter returns the IEEE 754 single in host order. On a little-endian host,
@@ -347,17 +347,17 @@ namespace Talvevan.EZZone.Watbus.Connection
             switch (temperatureUnits)
             {
                 case eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE:
-                    WatbusDeviceType = 4;
+                    WatbusFunctionCode = 4;
                     break;
                 case eTemperatureUnits.eTEMPERATURE_UNITS_CELSIUS:
-                    WatbusDeviceType = 20;
+                    WatbusFunctionCode = 20;
                     break;
                 default:
                     throw new NotImplementedException(String.Format("Temperature units {0} not implemented", temperatureUnits));
             }
 
             packet[0] = Function;	//	Function number
-            packet[1] = WatbusDeviceType;	//	Watbus Device type
+            packet[1] = WatbusFunctionCode;	//	Watbus function code
             packet[2] = (byte)classId;		//	Class ID
             packet[3] = (byte)memberId;		//	Member ID
             packet[4] = (byte)instanceId;	//	Instance ID
@@ -374,7 +374,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             // The callback is registered inside the call, so its transaction id is ready when the
             // packet is sent.
-            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, connection.RegisterCallback(WatbusDeviceType, WatbusSubFunction, response));
+            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, connection.RegisterCallback(WatbusFunctionCode, WatbusSubFunction, response));
         }
 
         /// <summary>
@@ -509,7 +509,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             //establish the packet sizing (packetsize = UTF-8 byte count + header, length byte and null)
             int packetSize = 8 + (valueChars);
             byte Function = 1;
-            byte WatbusDeviceType;
+            byte WatbusFunctionCode;
             byte WatbusSubFunction = 0;
             byte[] valueBytesUTF8 = new byte[valueChars];
             // Size is six header bytes, one length byte, the text and a terminating zero. "ABC"
@@ -519,17 +519,17 @@ namespace Talvevan.EZZone.Watbus.Connection
             switch (temperatureUnits)
             {
                 case eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE:
-                    WatbusDeviceType = 4;
+                    WatbusFunctionCode = 4;
                     break;
                 case eTemperatureUnits.eTEMPERATURE_UNITS_CELSIUS:
-                    WatbusDeviceType = 20;
+                    WatbusFunctionCode = 20;
                     break;
                 default:
                     throw new NotImplementedException(String.Format("Temperature units {0} not implemented", temperatureUnits));
             }
 
             packet[0] = Function;	//	Function number
-            packet[1] = WatbusDeviceType;	//	Watbus Device type
+            packet[1] = WatbusFunctionCode;	//	Watbus function code
             packet[2] = (byte)classId;		//	Class ID
             packet[3] = (byte)memberId;		//	Member ID
             packet[4] = (byte)instanceId;	//	Instance ID
@@ -551,7 +551,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             //append a null to end of packet
             packet[packetSize - 1] = 0;
 
-            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, connection.RegisterCallback(WatbusDeviceType, WatbusSubFunction, response));
+            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, connection.RegisterCallback(WatbusFunctionCode, WatbusSubFunction, response));
         }
 
 
@@ -669,7 +669,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             PerformRangeChecks("SetValue(CMI)", zoneId, classId, instanceId, memberId);
 
             byte Function = 1;
-            byte WatbusDeviceType;
+            byte WatbusFunctionCode;
             byte WatbusSubFunction = 0;
             // Six header bytes plus the referenced class, member and instance, one byte each.
             byte[] packet = new byte[9];
@@ -677,17 +677,17 @@ namespace Talvevan.EZZone.Watbus.Connection
             switch (temperatureUnits)
             {
                 case eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE:
-                    WatbusDeviceType = 4;
+                    WatbusFunctionCode = 4;
                     break;
                 case eTemperatureUnits.eTEMPERATURE_UNITS_CELSIUS:
-                    WatbusDeviceType = 20;
+                    WatbusFunctionCode = 20;
                     break;
                 default:
                     throw new NotImplementedException(String.Format("Temperature units {0} not implemented", temperatureUnits));
             }
 
             packet[0] = Function;	//	Function number
-            packet[1] = (byte)WatbusDeviceType;	//	Watbus Device type
+            packet[1] = (byte)WatbusFunctionCode;	//	Watbus function code
             packet[2] = (byte)classId;		//	Class ID
             packet[3] = (byte)memberId;		//	Member ID
             packet[4] = (byte)instanceId;	//	Instance ID
@@ -699,7 +699,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             packet[7] = (byte)value.MemberId;
             packet[8] = (byte)value.InstanceId;
 
-            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, connection.RegisterCallback(WatbusDeviceType, WatbusSubFunction, response));
+            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, connection.RegisterCallback(WatbusFunctionCode, WatbusSubFunction, response));
         }
 
 
@@ -821,16 +821,16 @@ namespace Talvevan.EZZone.Watbus.Connection
             }
 
             byte Function = 1;
-            byte WatbusDeviceType;
+            byte WatbusFunctionCode;
             byte WatbusSubFunction = 0;
 
             switch (temperatureUnits)
             {
                 case eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE:
-                    WatbusDeviceType = 4;
+                    WatbusFunctionCode = 4;
                     break;
                 case eTemperatureUnits.eTEMPERATURE_UNITS_CELSIUS:
-                    WatbusDeviceType = 20;
+                    WatbusFunctionCode = 20;
                     break;
                 default:
                     throw new NotImplementedException(String.Format("Temperature units {0} not implemented", temperatureUnits));
@@ -850,7 +850,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             byte[] packet = new byte[packetSize];
 
             packet[0] = Function;	//	Function number
-            packet[1] = WatbusDeviceType;	//	Watbus Device type
+            packet[1] = WatbusFunctionCode;	//	Watbus function code
             packet[2] = (byte)classId;		//	Class ID
             packet[3] = (byte)memberId;		//	Member ID
             packet[4] = (byte)instanceId;	//	Instance ID
@@ -881,7 +881,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             }
 
-            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, connection.RegisterCallback(WatbusDeviceType, WatbusSubFunction, response));
+            link.SendPacket(deviceType, zoneId, WatbusLinkFrameType.RequestExpectingReply, packet, connection.RegisterCallback(WatbusFunctionCode, WatbusSubFunction, response));
         }
 
         public void SyncSet(DeviceType deviceType, int zone, int classId, int instance, int member, DataRepresentation representation, List<int> value)
