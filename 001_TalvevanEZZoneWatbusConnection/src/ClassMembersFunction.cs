@@ -86,17 +86,17 @@ namespace Talvevan.EZZone.Watbus.Connection
         {
           const int CLASS_NUM_OFFSET = 3;
           const int LIST_COUNT_OFFSET = 4;
-          const int ZONE_NUM_OFFSET = 5;
+          const int LIST_START_OFFSET = 5;
           // Guards the reads of offsets 3 and 4. Any length other than count + 5 is rejected.
-          if (packetLength >= ZONE_NUM_OFFSET)
+          if (packetLength >= LIST_START_OFFSET)
           {
             classId = packet[CLASS_NUM_OFFSET];
-            int expectedPacketLength = packet[LIST_COUNT_OFFSET] + ZONE_NUM_OFFSET;
+            int expectedPacketLength = packet[LIST_COUNT_OFFSET] + LIST_START_OFFSET;
             if (packetLength == expectedPacketLength)
             {
               for (int i = 0; i < packet[LIST_COUNT_OFFSET]; i++)
               {
-                membersList.Add(packet[i + ZONE_NUM_OFFSET]);
+                membersList.Add(packet[i + LIST_START_OFFSET]);
               }
               statusInfo.Status = CallbackStatus.CompletedSuccessfully;
             }
@@ -109,7 +109,7 @@ namespace Talvevan.EZZone.Watbus.Connection
           else
           {
             statusInfo.Status = CallbackStatus.CompletedException;
-            statusInfo.Message = string.Format("Incorrect packet size in GetClassMembersResponse, got:{0}, need at least {1}", packetLength, ZONE_NUM_OFFSET);
+            statusInfo.Message = string.Format("Incorrect packet size in GetClassMembersResponse, got:{0}, need at least {1}", packetLength, LIST_START_OFFSET);
           }
         }
         else

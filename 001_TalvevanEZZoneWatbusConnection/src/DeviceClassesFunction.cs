@@ -87,16 +87,16 @@ namespace Talvevan.EZZone.Watbus.Connection
         if ((statusByte == originalRequest.WatbusFunction) && (statusByte2 == originalRequest.WatbusSubFunction))
         {
           const int LIST_COUNT_OFFSET = 3;
-          const int ZONE_NUM_OFFSET = 4;
+          const int LIST_START_OFFSET = 4;
           // The 4 bytes up to and including offset 3 must exist before the count is read.
-          if (packetLength >= ZONE_NUM_OFFSET)
+          if (packetLength >= LIST_START_OFFSET)
           {
-            int expectedPacketLength = packet[LIST_COUNT_OFFSET] + ZONE_NUM_OFFSET;
+            int expectedPacketLength = packet[LIST_COUNT_OFFSET] + LIST_START_OFFSET;
             if (packetLength == expectedPacketLength)
             {
               for (int i = 0; i < packet[LIST_COUNT_OFFSET]; i++)
               {
-                classList.Add(packet[i + ZONE_NUM_OFFSET]);
+                classList.Add(packet[i + LIST_START_OFFSET]);
               }
               statusInfo.Status = CallbackStatus.CompletedSuccessfully;
             }
@@ -109,7 +109,7 @@ namespace Talvevan.EZZone.Watbus.Connection
           else
           {
             statusInfo.Status = CallbackStatus.CompletedException;
-            statusInfo.Message = string.Format("Incorrect packet size in GetClassesResponse, got:{0}, need at least {1}", packetLength, ZONE_NUM_OFFSET);
+            statusInfo.Message = string.Format("Incorrect packet size in GetClassesResponse, got:{0}, need at least {1}", packetLength, LIST_START_OFFSET);
           }
         }
         else

@@ -38,15 +38,15 @@ namespace Talvevan.EZZone.Watbus.Connection
           // Reply layout: count at offset 3, then one function code byte each from offset 4. For
           // example, a count of 5 needs exactly 9 bytes.
           const int LIST_COUNT_OFFSET = 3;
-          const int ZONE_NUM_OFFSET = 4;
-          if (packetLength >= ZONE_NUM_OFFSET)
+          const int LIST_START_OFFSET = 4;
+          if (packetLength >= LIST_START_OFFSET)
           {
-            int expectedPacketLength = packet[LIST_COUNT_OFFSET] + ZONE_NUM_OFFSET;
+            int expectedPacketLength = packet[LIST_COUNT_OFFSET] + LIST_START_OFFSET;
             if (packetLength == expectedPacketLength)
             {
               for (int i = 0; i < packet[LIST_COUNT_OFFSET]; i++)
               {
-                functionList.Add(packet[i + ZONE_NUM_OFFSET]);
+                functionList.Add(packet[i + LIST_START_OFFSET]);
               }
               statusInfo.Status = CallbackStatus.CompletedSuccessfully;
             }

@@ -499,19 +499,19 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             UTF8Encoding utf8Encoding = new System.Text.UTF8Encoding();
             // The length is counted in UTF-8 bytes, not characters. "é" counts as 2.
-            int valueChars = utf8Encoding.GetByteCount(value);
+            int valueByteCount = utf8Encoding.GetByteCount(value);
             // The one-byte length counts the terminator too, so at most 254 bytes of text fit.
-            if (valueChars > 254)
+            if (valueByteCount > 254)
             {
                 throw new ArgumentOutOfRangeException("value", "String size exceeds 254 UTF-8 bytes.");
             }
 
             //establish the packet sizing (packetsize = UTF-8 byte count + header, length byte and null)
-            int packetSize = 8 + (valueChars);
+            int packetSize = 8 + (valueByteCount);
             byte Function = 1;
             byte WatbusFunctionCode;
             byte WatbusSubFunction = 0;
-            byte[] valueBytesUTF8 = new byte[valueChars];
+            byte[] valueBytesUTF8 = new byte[valueByteCount];
             // Size is six header bytes, one length byte, the text and a terminating zero. "ABC"
             // needs 6 + 1 + 3 + 1 = 11.
             byte[] packet = new byte[packetSize];
@@ -537,15 +537,15 @@ namespace Talvevan.EZZone.Watbus.Connection
             packet[5] = (byte)(int)representation; ;
 
             //Encode the value as UTF-8 bytes into the packet
-            packet[6] = (byte)(valueChars + 1);
+            packet[6] = (byte)(valueByteCount + 1);
             // The length byte written just above includes the terminator, so "ABC" sends 4. An
             // empty string sends length 1 and only the zero.
             valueBytesUTF8 = utf8Encoding.GetBytes(value);
 
             // Text bytes start at index 7, right after the length byte.
-            for (int enumerator = 0; enumerator < valueChars; enumerator++)
+            for (int i = 0; i < valueByteCount; i++)
             {
-                packet[7 + enumerator] = valueBytesUTF8[enumerator];
+                packet[7 + i] = valueBytesUTF8[i];
             }
 
             //append a null to end of packet

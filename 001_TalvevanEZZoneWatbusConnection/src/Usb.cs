@@ -326,18 +326,18 @@ namespace Talvevan.EZZone.Watbus.Connection
 		
 		public override void SendPacket(DeviceType deviceType, int zone, WatbusLinkFrameType frameType, byte[] packet, UInt32 transactionId)
         {
-            UInt16 tokenCrc = 0xFFFF;
-            UInt16 tmpCRC;
-            byte tmpCRC8 = 0xFF;
+            UInt16 dataCrc = 0xFFFF;
+            UInt16 dataCrcIndex;
+            byte headerCrc = 0xFF;
             // Ten bytes of framing around the payload: eight header bytes (preamble, 0xFF, address
             // bytes, length, header CRC) and two trailing payload CRC bytes. A 4 byte packet gives
             // a 14 byte frame.
-            const int frameHeadSize = 10;
+            const int frameOverhead = 10;
 
             if (!portOpen) return;
 
             SendPacketInfo spi = sendPool.Get();
-            byte[] aduFrame = new byte[packet.Length + frameHeadSize];
+            byte[] aduFrame = new byte[packet.Length + frameOverhead];
 
             //preamble
             aduFrame[0] = 0x55;
@@ -387,35 +387,35 @@ namespace Talvevan.EZZone.Watbus.Connection
             {
                 if (i > 7)
                 {
-                    tmpCRC = (UInt16)((tokenCrc & 0xFF) ^ aduFrame[i]);
-                    tokenCrc = (UInt16)((tokenCrc >> 8) ^ Crc16Table[tmpCRC]);
+                    dataCrcIndex = (UInt16)((dataCrc & 0xFF) ^ aduFrame[i]);
+                    dataCrc = (UInt16)((dataCrc >> 8) ^ Crc16Table[dataCrcIndex]);
                 }
 
                 //calculate Preabmle CRC BEFORE writing hi/lo crc values
                 if ((i > 1) && (i < 7))
                 {
-                    byte index = (byte)(tmpCRC8 ^ aduFrame[i]);
-                    tmpCRC8 = Crc8Table[index];
+                    byte index = (byte)(headerCrc ^ aduFrame[i]);
+                    headerCrc = Crc8Table[index];
                 }
 
                 //all header bytes are transmited, write CRC
                 if (i == 6)
                 {
-                    tmpCRC8 ^= 0xFF;
-                    aduFrame[7] = tmpCRC8;
+                    headerCrc ^= 0xFF;
+                    aduFrame[7] = headerCrc;
                 }
             }
 
             // The CRC16 is stored low byte first right after the payload. For a 4 byte packet that
             // is bytes 12 and 13.
-            tokenCrc ^= 0xFFFF;
+            dataCrc ^= 0xFFFF;
             //Device CRC
-            aduFrame[packet.Length + 8] = (byte)(tokenCrc & 0xFF);
-            aduFrame[packet.Length + 9] = (byte)(tokenCrc >> 8);
+            aduFrame[packet.Length + 8] = (byte)(dataCrc & 0xFF);
+            aduFrame[packet.Length + 9] = (byte)(dataCrc >> 8);
             //done with frame, buffer to send is aduFrame   
 
             //copy packet to unmanaged frame
-            int offset = Marshal.SizeOf(aduFrame[0]) * (packet.Length + frameHeadSize);
+            int offset = Marshal.SizeOf(aduFrame[0]) * (packet.Length + frameOverhead);
             Marshal.Copy(aduFrame, 0, spi.aduFrame, offset);
             spi.targetAddress = Convert.ToByte(GetAddress(deviceType, zone));
             spi.aduFrameSize = (UInt16)aduFrame.Length;           
