@@ -99,7 +99,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     {
                         statusInfo.Status = CallbackStatus.CompletedSuccessfully;
 
-                        FunctionBlockNumber = (int)packet[3];	// record the function block we are working with
+                        FunctionBlockNumber = packet[3];	// record the function block we are working with
 
                         FunctionBlockDataCount = packet[4];			//	number of function blocks data
                         ParsingIndex = 5;
@@ -110,7 +110,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                             // entry at index 5, the length must be at least 7.
                             if (packetLength >= ParsingIndex + 2)
                             {
-                                FunctionBlockConsumerData fbData = new FunctionBlockConsumerData((int)FunctionBlockNumber, (int)packet[ParsingIndex++]);
+                                FunctionBlockConsumerData fbData = new FunctionBlockConsumerData(FunctionBlockNumber, packet[ParsingIndex++]);
                                 fbData.Consumers = new List<ConsumerData>();
                                 currentFunctionBlockConsumerDataCount = packet[ParsingIndex++];
                                 ConsumerDataIterator = 0;
@@ -125,10 +125,10 @@ namespace Talvevan.EZZone.Watbus.Connection
                                         // evaluates the left operand first, so the high byte is
                                         // read before the pre-increment moves to the low byte. The
                                         // next line then steps past it.
-                                        int MemberId = (packet[ParsingIndex] << 8) | (int)packet[++ParsingIndex];
+                                        int MemberId = (packet[ParsingIndex] << 8) | packet[++ParsingIndex];
                                         ParsingIndex++;
-                                        int StartingBit = (int)packet[ParsingIndex++];
-                                        int BitCount = (int)packet[ParsingIndex++];
+                                        int StartingBit = packet[ParsingIndex++];
+                                        int BitCount = packet[ParsingIndex++];
                                         fbData.Consumers.Add(new ConsumerData(Instance, MemberId, StartingBit, BitCount));
                                     }
                                     else

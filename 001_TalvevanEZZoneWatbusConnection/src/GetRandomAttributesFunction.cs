@@ -109,8 +109,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             {
                 // The enum value itself is the id on the wire. The reply carries each member's
                 // attribute data in the same order as these ids.
-                byte attribute = (byte)attributeId;
-                buffer[bufferIndex++] = attribute;
+                buffer[bufferIndex++] = (byte)attributeId;
             }
             buffer[bufferIndex++] = (byte)members.Count;
             foreach (Cmi member in members)
@@ -457,8 +456,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             // cleanup and prepare to return the lists to the client
             foreach (WatbusAttributes attributes in listOfMemberAttributes)
             {
-                WatbusAttributes attr = attributes;
-                CleanupWatbusAttributes(attr);
+                CleanupWatbusAttributes(attributes);
                 attributesPool.Free(attributes);
             }
             listOfMemberAttributes.Clear();

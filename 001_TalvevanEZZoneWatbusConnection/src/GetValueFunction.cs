@@ -163,9 +163,9 @@ namespace Talvevan.EZZone.Watbus.Connection
                         statusInfo.Status = CallbackStatus.CompletedSuccessfully;
 
                         // extra check on class etc., to see if it's the expected response
-                        attributes.ClassId = (int)(byte)packet[3];
-                        attributes.MemberId = (int)(byte)packet[4];
-                        attributes.Instance = (int)(byte)packet[5];
+                        attributes.ClassId = packet[3];
+                        attributes.MemberId = packet[4];
+                        attributes.Instance = packet[5];
 
                         // Offset 6 is the representation byte, where decoding starts.
                         int offset = 6;	// starting, type of value

@@ -208,7 +208,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
                                     for(int counter = 0; counter < EnumListSize && decodeError == DecodeError.Ok; counter ++)
                                     {
-                                        EnumerationList.Add((int)packet[nextPosition++]);
+                                        EnumerationList.Add(packet[nextPosition++]);
                                     }
                                     memberAttributes.EnumerationList = EnumerationList;                                    
                                 }

@@ -155,7 +155,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             // The representation's enum value goes out as one byte so the device knows how to read
             // the bytes that follow.
-            packet[5] = (byte)((int)representation);
+            packet[5] = (byte)representation;
 
             // Value bytes are written most significant first. Signed16Bit -2 is FE FF in
             // valueInBytes and is sent as FF FE. Unsigned32Bit 4294967295 sends its low four
@@ -364,7 +364,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             // The representation is written as given; nothing here checks that it names a float
             // type.
-            packet[5] = (byte)((int)representation);
+            packet[5] = (byte)representation;
 
             //write the value in reversed byte order
             packet[6] = valueInBytes[3];
@@ -534,7 +534,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             packet[3] = (byte)memberId;		//	Member ID
             packet[4] = (byte)instanceId;	//	Instance ID
 
-            packet[5] = (byte)(int)representation; ;
+            packet[5] = (byte)representation;
 
             //Encode the value as UTF-8 bytes into the packet
             packet[6] = (byte)(valueByteCount + 1);
@@ -687,12 +687,12 @@ namespace Talvevan.EZZone.Watbus.Connection
             }
 
             packet[0] = Function;	//	Function number
-            packet[1] = (byte)WatbusFunctionCode;	//	Watbus function code
+            packet[1] = WatbusFunctionCode;	//	Watbus function code
             packet[2] = (byte)classId;		//	Class ID
             packet[3] = (byte)memberId;		//	Member ID
             packet[4] = (byte)instanceId;	//	Instance ID
 
-            packet[5] = (byte)((int)representation);
+            packet[5] = (byte)representation;
             // The referenced parameter uses the same class, member, instance order as the header.
             // Each id is cut to one byte.
             packet[6] = (byte)value.ClassId;
@@ -855,7 +855,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             packet[3] = (byte)memberId;		//	Member ID
             packet[4] = (byte)instanceId;	//	Instance ID
 
-            packet[5] = (byte)((int)representation);
+            packet[5] = (byte)representation;
             // The count byte holds entries, not bytes, so ListOfInts with 3 entries sends 3.
             packet[6] = (byte)value.Count;
 
@@ -973,9 +973,9 @@ namespace Talvevan.EZZone.Watbus.Connection
                         statusInfo.Status = CallbackStatus.CompletedSuccessfully;
 
                         // extra check on class etc., to see if it's the expected response
-                        attributes.ClassId = (int)(byte)packet[2];
-                        attributes.MemberId = (int)(byte)packet[3];
-                        attributes.Instance = (int)(byte)packet[4];
+                        attributes.ClassId = packet[2];
+                        attributes.MemberId = packet[3];
+                        attributes.Instance = packet[4];
 
                         // Offset 5 is the representation byte in a set reply, one earlier than in
                         // GetValueFunction.

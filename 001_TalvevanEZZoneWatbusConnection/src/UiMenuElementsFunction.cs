@@ -126,7 +126,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 else
                 {
                     status.Status = CallbackStatus.CompletedException;
-                    if (fn >= (byte) BaseFunction.EXCEPTION_RESPONSE)
+                    if (fn >= BaseFunction.EXCEPTION_RESPONSE)
                     {
                         status.Message = string.Format("Exception response in {0}, code: {1}",
                                                        "ProcessGetMenuElementsResponse", fn);

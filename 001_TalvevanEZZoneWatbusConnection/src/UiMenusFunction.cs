@@ -160,7 +160,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     // A function byte at or above the exception-response value is reported as a
                     // device exception with that byte as the code; a lower mismatch is reported as
                     // an unexpected function.
-                    if (fn >= (byte) BaseFunction.EXCEPTION_RESPONSE)
+                    if (fn >= BaseFunction.EXCEPTION_RESPONSE)
                     {
                         status.Message = string.Format("Exception response in {0}, code: {1}",
                                                        "UiMenuInfoResponse", fn);

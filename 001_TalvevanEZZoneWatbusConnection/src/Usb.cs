@@ -129,7 +129,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 {
                     // Holds the list lock only long enough to copy it, so callers get a snapshot
                     // they can enumerate without the lock.
-                    Monitor.Enter(availableDevices = Usb.availableDevices, ref lockTaken);
+                    Monitor.Enter(availableDevices, ref lockTaken);
                     availableLocations = new List<WatbusLocation>(availableDevices);
                 }
                 finally
@@ -593,7 +593,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             List<WatbusLocation> addedDevices;
             try
             {
-                Monitor.Enter(availableDevices = Usb.availableDevices, ref lockTaken);
+                Monitor.Enter(availableDevices, ref lockTaken);
                 locationsChanged = false;
                 removedDevices = availableDevices.Except(currentAvailableLocations).ToList();
                 addedDevices = currentAvailableLocations.Except(availableDevices).ToList();

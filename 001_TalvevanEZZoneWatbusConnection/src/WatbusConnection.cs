@@ -1192,7 +1192,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             getConsumerData = new GetConsumerDataFunction(myLinkLayer, this);
             getClasses = new GetClassesFunction(myLinkLayer, this);
             setClasses = new SetClassesFunction(myLinkLayer, this);
-            getRandomAttributes = new GetRandomAttributesFunction((myLinkLayer), this);
+            getRandomAttributes = new GetRandomAttributesFunction(myLinkLayer, this);
             setRandomAttributes = new SetRandomAttributesFunction(myLinkLayer, this);
             getValue = new GetValueFunction(myLinkLayer, this);
             setValue = new SetValueFunction(myLinkLayer, this);
@@ -2970,7 +2970,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     statusInfo.Status = CallbackStatus.CompletedException;
                     statusInfo.Message = string.Format("Incorrect packet size was received in ReceivedPacket, got:{0}, need at least a size of 2.", packetLength);
 
-                    responseHandler = (Delegate)response.ResponseHandler;
+                    responseHandler = response.ResponseHandler;
 
                     // The delegate's runtime type decides the call shape. Every argument apart
                     // from the status is a zero or null placeholder, so callbacks must check the
