@@ -33,7 +33,7 @@ namespace Talvevan.EZZone.Watbus.Connection
       {
         // Only the function byte at offset 1 is compared, because this reply has no sub-function
         // byte.
-        byte watbusFunction = packet[1];
+        byte watbusFunction = packet[BaseFunction.FUNCTION];
 
         if (watbusFunction == originalRequest.WatbusFunction)
         {

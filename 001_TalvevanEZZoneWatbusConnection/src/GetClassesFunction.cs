@@ -124,7 +124,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             // On timeout the packet is never read.
             if (!timeout)
             {
-                byte watbusFunction = packet[1];
+                byte watbusFunction = packet[BaseFunction.FUNCTION];
                 // A reply echoing the request's function is a normal reply. Codes of 0x50 and
                 // above are reported as device exception responses.
                 if (watbusFunction == originalRequest.WatbusFunction)
@@ -182,7 +182,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 else
                 {
                     callbackStatus.Status = CallbackStatus.CompletedException;
-                    if (watbusFunction >= 0x50)
+                    if (watbusFunction >= BaseFunction.EXCEPTION_RESPONSE)
                     {
                         callbackStatus.Message = String.Format("Exception response in ProcessGetAllValueResponse, code: {0}", watbusFunction);
                     }

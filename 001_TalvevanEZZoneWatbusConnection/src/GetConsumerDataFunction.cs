@@ -84,8 +84,8 @@ namespace Talvevan.EZZone.Watbus.Connection
             {
                 // When timeout is false, the packet must hold at least three bytes, because these
                 // two reads come before any length check.
-                byte WatbusFunction = packet[1];
-                byte WatbusSubFunction = packet[2];
+                byte WatbusFunction = packet[BaseFunction.FUNCTION];
+                byte WatbusSubFunction = packet[BaseFunction.SUB_FUNCTION];
 
                 //Check if the function code in the response corresponds with the function code 
                 //   in the original request. If it does, this is the response we want and we can
@@ -172,7 +172,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
                     // Function codes of 80 and above are reported as a device exception code, not
                     // as a mismatch.
-                    if (WatbusFunction >= 80)
+                    if (WatbusFunction >= BaseFunction.EXCEPTION_RESPONSE)
                     {
                         statusInfo.Message = String.Format("Exception response in ProcessGetConsumerDataResponse, code: {0}", WatbusFunction);
                     }

@@ -213,7 +213,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             // with status Incomplete.
             if (timeout == false && packetLength >= 3)
             {
-                byte ackFunction = packet[1];
+                byte ackFunction = packet[BaseFunction.FUNCTION];
                 byte attributesCount = packet[2];
                 byte[] attrEnumCache = new byte[attributesCount];
 
@@ -420,7 +420,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                     callbackStatus.Status = CallbackStatus.CompletedException;
                     // A function code of 0x50 or above is taken as an exception response carrying
                     // that code.
-                    if (ackFunction >= 0x50)
+                    if (ackFunction >= BaseFunction.EXCEPTION_RESPONSE)
                     {
                         // exception
                         callbackStatus.Message = string.Format("Exception response in ProcessGetMultipleMembersAttributesResponse, code: {0}", ackFunction);

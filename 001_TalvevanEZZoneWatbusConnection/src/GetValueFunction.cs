@@ -146,8 +146,8 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             if (!timeout)
             {
-                byte WatbusFunction = packet[1];
-                byte WatbusSubFunction = packet[2];
+                byte WatbusFunction = packet[BaseFunction.FUNCTION];
+                byte WatbusSubFunction = packet[BaseFunction.SUB_FUNCTION];
 
                 //Check if the function code in the response corresponds with the function code 
                 //   in the original request. If it does, this is the response we want and we can
@@ -203,7 +203,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 else //function code mismatch in response
                 {
                     statusInfo.Status = CallbackStatus.CompletedException;
-                    if (WatbusFunction >= 80)
+                    if (WatbusFunction >= BaseFunction.EXCEPTION_RESPONSE)
                     {
                         //Exception response
                         statusInfo.Message = String.Format("Exception response in ProcessGetValueResponse, code: {0}",

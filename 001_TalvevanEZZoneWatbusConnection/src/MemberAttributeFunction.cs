@@ -91,8 +91,8 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             if (!timeout)
             {
-                byte watbusFunction = packet[1];
-                byte watbusOption = packet[2];
+                byte watbusFunction = packet[BaseFunction.FUNCTION];
+                byte watbusOption = packet[BaseFunction.SUB_FUNCTION];
                 if (watbusFunction == originalRequest.WatbusFunction &&
                     watbusOption == originalRequest.WatbusSubFunction)
                 {
@@ -277,7 +277,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 else
                 {
                     callbackStatus.Status = CallbackStatus.CompletedException;
-                    if (watbusFunction >= 0x50)
+                    if (watbusFunction >= BaseFunction.EXCEPTION_RESPONSE)
                     {
                         callbackStatus.Message = String.Format("Exception response in ProcessGetAllAttributesResponse, code: {0}", watbusFunction);
                     }

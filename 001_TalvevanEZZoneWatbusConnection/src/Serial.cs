@@ -311,7 +311,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             sendPacket.packetId = transactionId;
             sendPacket.timesSent = 0;
             // Byte 1 is stored as the function code, so the packet needs at least two bytes.
-            sendPacket.functionCode = packet[1];
+            sendPacket.functionCode = packet[BaseFunction.FUNCTION];
 
             if (frameType == WatbusLinkFrameType.ChangeAddressRequest)
             {

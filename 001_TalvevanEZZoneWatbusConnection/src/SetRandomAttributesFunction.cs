@@ -174,7 +174,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             if (!timeout)
             {
-                byte ackFunction = packet[1];
+                byte ackFunction = packet[BaseFunction.FUNCTION];
                 if (ackFunction != originalRequest.WatbusFunction)
                 {
                     callbackStatus.Status = CallbackStatus.CompletedException;

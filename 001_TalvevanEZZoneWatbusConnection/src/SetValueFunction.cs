@@ -958,7 +958,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             // before any length check.
             if (!timeout)
             {
-                byte WatbusFunction = packet[1];
+                byte WatbusFunction = packet[BaseFunction.FUNCTION];
 
                 //Check if the function code in the response corresponds with the function code 
                 //   in the original request. If it does, this is the response we want and we can
@@ -1009,7 +1009,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 else //function code mismatch in response
                 {
                     statusInfo.Status = CallbackStatus.CompletedException;
-                    if (WatbusFunction >= 80)
+                    if (WatbusFunction >= BaseFunction.EXCEPTION_RESPONSE)
                     {
                         //Exception response
                         statusInfo.Message = String.Format("Exception response in SetClassesResponse, code: {0}",

@@ -63,8 +63,8 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             if (!timeout)
             {
-                byte fn = packet[1];
-                byte sfn = packet[2];
+                byte fn = packet[BaseFunction.FUNCTION];
+                byte sfn = packet[BaseFunction.SUB_FUNCTION];
 
                 if (fn == originalRequest.WatbusFunction && sfn == originalRequest.WatbusSubFunction)
                 {

@@ -49,8 +49,8 @@ namespace Talvevan.EZZone.Watbus.Connection
             // dropped and Incomplete status.
             if (!timeout)
             {
-                byte fn = packet[1];
-                byte sfn = packet[2];
+                byte fn = packet[BaseFunction.FUNCTION];
+                byte sfn = packet[BaseFunction.SUB_FUNCTION];
 
                 if (fn == originalRequest.WatbusFunction && sfn == originalRequest.WatbusSubFunction)
                 {

@@ -423,7 +423,7 @@ namespace Talvevan.EZZone.Watbus.Connection
             spi.packetId = transactionId;
             spi.timesSent = 0;
             // Reads packet[1], so the packet must have at least two bytes.
-            spi.functionCode = packet[1];
+            spi.functionCode = packet[BaseFunction.FUNCTION];
 
             if (frameType == WatbusLinkFrameType.ChangeAddressRequest)
                 spi.addressChange = true;

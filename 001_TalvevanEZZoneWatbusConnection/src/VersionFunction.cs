@@ -45,7 +45,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             if (!timeout)
             {
-                byte watbusFunction = packet[1];
+                byte watbusFunction = packet[BaseFunction.FUNCTION];
                 // Codes of 0x50 and above are reported as device exception responses. Other
                 // mismatches are reported as an unexpected function.
                 if (watbusFunction == originalRequest.WatbusFunction)
@@ -55,7 +55,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                 else
                 {
                     callbackStatus.Status = CallbackStatus.CompletedException;
-                    if (watbusFunction >= 0x50)
+                    if (watbusFunction >= BaseFunction.EXCEPTION_RESPONSE)
                     {
                         callbackStatus.Message = String.Format("Exception response in ProcessGetValueResponse, code: {0}", watbusFunction);
                     }
