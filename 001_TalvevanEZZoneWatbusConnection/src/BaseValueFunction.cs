@@ -31,8 +31,6 @@ namespace Talvevan.EZZone.Watbus.Connection
         internal enum DecodeError
         {
             None,
-            Ok = None,
-            Success = None,
             UnhandledRepresentation,
             InvalidPacket,
             MemberReadError

@@ -142,7 +142,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 
             // Each step runs only if the previous one succeeded, so the first failure decides the
             // status.
-            if (decodeError == DecodeError.Success)
+            if (decodeError == DecodeError.None)
 						{
               decodeError = DecodeMemberValue(packet, ref nextPosition, ref watbusAttr);
               switch (watbusAttr.Representation)
@@ -164,7 +164,7 @@ namespace Talvevan.EZZone.Watbus.Connection
               }
             }
 
-						if (decodeError == DecodeError.Success)
+						if (decodeError == DecodeError.None)
 						{
 							decodeError = DecodeMemberValue(packet, ref nextPosition, ref watbusAttr);
 							// A current value whose representation differs from the declared one
@@ -175,7 +175,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 							}
 						}
 
-            if (decodeError == DecodeError.Success)
+            if (decodeError == DecodeError.None)
 						{
 							// Enumerated lists follow the current value: a byte repeating the
 							// representation, a count, then that many one-byte entries.
@@ -198,7 +198,7 @@ namespace Talvevan.EZZone.Watbus.Connection
 									// byte; fewer make the packet invalid and no entry is read.
 									if (nextPosition + sizeOfList > packetLength)
 										decodeError = DecodeError.InvalidPacket;
-									for (int i = 0; i < sizeOfList && decodeError == DecodeError.Success; i++)
+									for (int i = 0; i < sizeOfList && decodeError == DecodeError.None; i++)
 									{
 										listOfInts.Add(packet[nextPosition++]);
 									}
@@ -224,7 +224,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                   // 0x02 give the entry 258. Fewer bytes make the packet invalid.
                   if (nextPosition + (sizeOfList * 2) > packetLength)
                     decodeError = DecodeError.InvalidPacket;
-									for (int i = 0; i < sizeOfList && decodeError == DecodeError.Success; i++)
+									for (int i = 0; i < sizeOfList && decodeError == DecodeError.None; i++)
 									{
 										listOfInts.Add((packet[nextPosition] * 256) + packet[nextPosition + 1]);
                     nextPosition += 2;

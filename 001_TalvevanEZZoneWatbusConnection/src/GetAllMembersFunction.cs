@@ -59,7 +59,7 @@ namespace Talvevan.EZZone.Watbus.Connection
               watbusAttr.MemberId = packet[nextBytePosition++];
               DecodeError decodeError = DecodeMemberValue(packet, ref nextBytePosition, ref watbusAttr);
 
-              if (decodeError == DecodeError.Success)
+              if (decodeError == DecodeError.None)
 							{
                 // A repeated member id makes Dictionary.Add throw ArgumentException, which leaves
                 // this method before the callback runs.

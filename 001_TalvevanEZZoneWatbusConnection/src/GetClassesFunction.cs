@@ -150,7 +150,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                             memberAttributes.MemberId = packet[nextPosition++];
                             DecodeError decodeError = this.DecodeMemberValue(packet, ref nextPosition, ref memberAttributes);
                             // A repeated member id makes Dictionary.Add throw ArgumentException.
-                            if (decodeError == DecodeError.Ok)
+                            if (decodeError == DecodeError.None)
                             {
                                 // Store this member attributes in the Dictionary
                                 allMembers.Add(memberAttributes.MemberId, memberAttributes);

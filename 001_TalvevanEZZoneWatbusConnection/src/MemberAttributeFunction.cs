@@ -142,7 +142,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                                 break;
                         } 
 
-                        if (decodeError == DecodeError.Ok)
+                        if (decodeError == DecodeError.None)
                         {
                             decodeError = this.DecodeMemberValue(packet, ref nextPosition, ref memberAttributes);
                             switch (memberAttributes.Representation)
@@ -164,7 +164,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                             }
                         }
 
-                        if (decodeError == DecodeError.Ok)
+                        if (decodeError == DecodeError.None)
                         {
                             // The third value must match the representation from header byte 8,
                             // otherwise the packet is invalid.
@@ -175,7 +175,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                             }
                         }
 
-                        if (decodeError == DecodeError.Ok)
+                        if (decodeError == DecodeError.None)
                         {
                             // Enumerated kinds are followed by the representation byte again, a
                             // count byte, and then the entries.
@@ -206,7 +206,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                                         decodeError = DecodeError.InvalidPacket;
                                     } 
 
-                                    for(int counter = 0; counter < EnumListSize && decodeError == DecodeError.Ok; counter ++)
+                                    for(int counter = 0; counter < EnumListSize && decodeError == DecodeError.None; counter ++)
                                     {
                                         EnumerationList.Add(packet[nextPosition++]);
                                     }
@@ -236,7 +236,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                                         decodeError = DecodeError.InvalidPacket;
                                     }
 
-                                    for (int counter = 0; counter < EnumListSize && decodeError == DecodeError.Ok; counter++)
+                                    for (int counter = 0; counter < EnumListSize && decodeError == DecodeError.None; counter++)
                                     {
                                         EnumerationList.Add((packet[nextPosition] << 8) + packet[nextPosition + 1]);
                                         nextPosition += 2;
