@@ -109,9 +109,9 @@ namespace Talvevan.EZZone.Watbus.Connection
                     WatbusInit watbusInit = (WatbusInit)Marshal.GetDelegateForFunctionPointer(Kernel.GetProcAddress(pDll, "WatbusLink_Init"), typeof(WatbusInit));
                     if (watbusInit != null)
                     {
-                        // The 3 is passed as the node address; it falls in the PC range of
-                        // GetDeviceType.
-                        Results = watbusInit((Byte)myPortNumber, 3, this.tokenObtainedDel, this.upCallDel);
+                        // This PC's address is passed as the node address; it falls in the PC
+                        // range of GetDeviceType.
+                        Results = watbusInit((Byte)myPortNumber, g_PCAddress, this.tokenObtainedDel, this.upCallDel);
                     }
                     else
                     {
@@ -126,11 +126,11 @@ namespace Talvevan.EZZone.Watbus.Connection
 
                     if (IntPtr.Size == 8)
                     {
-                        Results = WatbusLink64.WatbusLink_Init((Byte)myPortNumber, 3, tokenObtainedDel, upCallDel);
+                        Results = WatbusLink64.WatbusLink_Init((Byte)myPortNumber, g_PCAddress, tokenObtainedDel, upCallDel);
                     }
                     else
                     {
-                        Results = WatbusLink32.WatbusLink_Init((Byte)myPortNumber, 3, tokenObtainedDel, upCallDel);
+                        Results = WatbusLink32.WatbusLink_Init((Byte)myPortNumber, g_PCAddress, tokenObtainedDel, upCallDel);
                     }
                 }
             }

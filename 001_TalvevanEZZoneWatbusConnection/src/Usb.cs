@@ -210,16 +210,16 @@ namespace Talvevan.EZZone.Watbus.Connection
                 {
                     // This instance takes its own reference to the library, which Cleanup releases.
                     pDll = Kernel.LoadLibrary(DllLocation + dllName);
-                    // The node address 3 is passed the same way in both branches.
+                    // This PC's address is passed as the node address in both branches.
                     USBInit init = (USBInit)Marshal.GetDelegateForFunctionPointer(Kernel.GetProcAddress(pDll, "UsbLink_Init"), typeof(USBInit));
                     if (init != null)
-                        retVal = init( (byte)myPortNumber, 3, UsbupCallDel, UsbdeviceChangedDel );
+                        retVal = init( (byte)myPortNumber, g_PCAddress, UsbupCallDel, UsbdeviceChangedDel );
                 }
                 else
                 {
                     // IntPtr.Size of 8 means a 64 bit process, which needs the 64 bit library. The
                     // bitness of the process and of the DLL must match.
-                    retVal = (IntPtr.Size == 8) ? UsbLink_Init64((byte)myPortNumber, 3, UsbupCallDel, UsbdeviceChangedDel) : UsbLink_Init32((byte)myPortNumber, 3, UsbupCallDel, UsbdeviceChangedDel);
+                    retVal = (IntPtr.Size == 8) ? UsbLink_Init64((byte)myPortNumber, g_PCAddress, UsbupCallDel, UsbdeviceChangedDel) : UsbLink_Init32((byte)myPortNumber, g_PCAddress, UsbupCallDel, UsbdeviceChangedDel);
                 }
             }
             catch (Exception ex)
