@@ -332,7 +332,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                                         // then has a count byte, so 0F 02 00 0A 01 F4 gives [10,
                                         // 500].
                                         case AttributeId.EnumerationList:
-                                            if (packet[currentIndex] == 0x07)
+                                            if (packet[currentIndex] == (byte)DataRepresentation.EnumeratedList)
                                             {
                                                 List<int> list = intListPool.Get();
                                                 memberAttributes.EnumerationList = list;
@@ -343,7 +343,7 @@ namespace Talvevan.EZZone.Watbus.Connection
                                                     list.Add(packet[currentIndex++]);
                                                 }
                                             }
-                                            else if (packet[currentIndex] == 0x0f)
+                                            else if (packet[currentIndex] == (byte)DataRepresentation.WideEnumerationList)
                                             {
                                                 List<int> list = intListPool.Get();
                                                 memberAttributes.EnumerationList = list;

@@ -579,8 +579,8 @@ namespace Talvevan.EZZone.Watbus.Connection
             bool raiseEvent = false;
             lock (availableDevices)
             {
-                // Except compares with WatbusLocation equality; if that is reference equality,
-                // every scan replaces the whole list and raises the event.
+                // Except compares with WatbusLocation equality, so a scan that finds the same
+                // ports changes nothing and raises no event.
                 var removed = availableDevices.Except(list).ToList();
                 var added = list.Except(availableDevices).ToList();
 

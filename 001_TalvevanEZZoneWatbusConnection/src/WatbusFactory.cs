@@ -301,8 +301,8 @@ namespace Talvevan.EZZone.Watbus.Connection
         }
 
         /// <summary>
-        /// Returns the interface's own list and not a copy, except where a new empty list is
-        /// created.
+        /// Returns a copy of the interface's list, or a new empty list where the interface is not
+        /// there.
         /// </summary>
         public static List<WatbusLocation> AvailableLocations(InterfaceType desiredInterface)
         {

@@ -365,7 +365,7 @@ namespace Talvevan.EZZone.Watbus
     public delegate void GetSetValueResponse(WatbusAttributes memberAttributes, CallbackStatusInfo statusInfo);
 
     /// <summary>
-    /// The Valid WatBus interface types.  Used as a return from the  &lt;DEPRECATED DEVICE LIBRARY&gt;  method.
+    /// The Valid WatBus interface types.
     /// </summary>
     public enum InterfaceType
     {
