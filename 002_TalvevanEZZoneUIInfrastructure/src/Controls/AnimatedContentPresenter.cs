@@ -27,12 +27,12 @@ namespace Talvevan.EZZone.UI.Infrastructure.Controls {
         }
 
         private static void IsExpandedPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) {
-            AnimatedContentPresenter AnimatedContentPresenter = sender as AnimatedContentPresenter;
-            if (AnimatedContentPresenter != null) {
+            AnimatedContentPresenter presenter = sender as AnimatedContentPresenter;
+            if (presenter != null) {
                 if ((Boolean)e.NewValue)
-                    AnimatedContentPresenter.Expand();
+                    presenter.Expand();
                 else
-                    AnimatedContentPresenter.Collapse();
+                    presenter.Collapse();
             }
         }
 
@@ -62,15 +62,15 @@ namespace Talvevan.EZZone.UI.Infrastructure.Controls {
         }
 
         private void Animate(Double fromValue, Double toValue, Duration durationValue) {
-            Storyboard Storyboard = new Storyboard();
-            DoubleAnimation DoubleAnimation = new DoubleAnimation(fromValue, toValue, durationValue);
-            Storyboard.SetTarget(DoubleAnimation, this);
-            Storyboard.SetTargetProperty(DoubleAnimation, new PropertyPath(HeightProperty));
-            Storyboard.Children.Add(DoubleAnimation);
+            Storyboard storyboard = new Storyboard();
+            DoubleAnimation animation = new DoubleAnimation(fromValue, toValue, durationValue);
+            Storyboard.SetTarget(animation, this);
+            Storyboard.SetTargetProperty(animation, new PropertyPath(HeightProperty));
+            storyboard.Children.Add(animation);
             // Stop hands Height back to its local value at the end: 0 after collapsing, auto after
             // expanding.
-            Storyboard.FillBehavior = FillBehavior.Stop;
-            Storyboard.Begin(this);
+            storyboard.FillBehavior = FillBehavior.Stop;
+            storyboard.Begin(this);
         }
     }
 }

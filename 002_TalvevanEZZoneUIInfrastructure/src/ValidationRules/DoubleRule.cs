@@ -40,8 +40,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.ValidationRules
                 throw new ArgumentNullException("value");
 
             double inputValue = 0;
-            bool isInteger = double.TryParse(value.ToString(), out inputValue);
-            if (!isInteger)
+            bool isNumber = double.TryParse(value.ToString(), out inputValue);
+            if (!isNumber)
             {
                 return new ValidationResult(false, "Value must be a valid number");
             }

@@ -40,8 +40,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.ValidationRules
                 throw new ArgumentNullException("value");
 
             float inputValue;
-            bool isInteger = Single.TryParse(value.ToString(), out inputValue);
-            if (!isInteger)
+            bool isNumber = Single.TryParse(value.ToString(), out inputValue);
+            if (!isNumber)
             {
                 return new ValidationResult(false, "Value must be a valid number");
             }

@@ -12,8 +12,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.ValidationRules
                 throw new ArgumentNullException("value");
 
             double inputValue = 0;
-            bool isInteger = Double.TryParse(value.ToString(), out inputValue);
-            if (isInteger)
+            bool isNumber = Double.TryParse(value.ToString(), out inputValue);
+            if (isNumber)
             {
                 return new ValidationResult(true, null);
             }

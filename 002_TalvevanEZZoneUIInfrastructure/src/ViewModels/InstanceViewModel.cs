@@ -195,8 +195,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
             int i = 0;
             for (i = 0; i < Members.Count; i++)
             {
-                int candidateIndex = Members[i].Member.MemberId;
-                if (index < feature.MemberIds.IndexOf(candidateIndex))
+                int candidateMemberId = Members[i].Member.MemberId;
+                if (index < feature.MemberIds.IndexOf(candidateMemberId))
                 {
                     break;
                 }
