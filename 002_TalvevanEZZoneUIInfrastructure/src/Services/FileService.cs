@@ -599,12 +599,12 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
       GZipStream gZipStream = new GZipStream(new MemoryStream(bytesWithoutPadding), CompressionMode.Decompress, true);
       StreamReader reader = new StreamReader(gZipStream);
-      string stuff = "";
+      string xml = "";
       try
       {
-        for (int i = 0; i < 10 && stuff.Length == 0; i++)
+        for (int i = 0; i < 10 && xml.Length == 0; i++)
         {
-          stuff = reader.ReadToEnd();
+          xml = reader.ReadToEnd();
         }
         isInflated = true;
       }
@@ -620,7 +620,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
       //If the data was both decrypted and deflated, load xmlprofilestream buffer with decrypted and decompressed data.
       if (isDecrypted && isInflated != false)
       {
-        xDoc = XDocument.Parse(stuff);
+        xDoc = XDocument.Parse(xml);
       }
       else if (isDecrypted)
       {
@@ -700,14 +700,14 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
       }
 
       //Set the Profile Index
-      if (importValues.ClassId == device.ProfileClass && importValues.MemberId == 2)
+      if (importValues.ClassId == device.ProfileClass && importValues.MemberId == DeviceClassIDs.PROFILE_ID)
       {
         member.ValueAsNumber = importValues.ProfileIndex;
         //Load the properties
         device.Feature(importValues.ClassId, importValues.InstanceId).Load(true);
       }
       //Set the Profile Step Index
-      if (importValues.ClassId == device.ProfileClass && importValues.MemberId == 20)
+      if (importValues.ClassId == device.ProfileClass && importValues.MemberId == DeviceClassIDs.PROFILE_STEP_INDEX)
       {
         member.ValueAsNumber = importValues.ProfileStepIndex;
         //Load the properties
@@ -827,11 +827,11 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             decryptionError = true;
           }
 
-          string myLine = DecryptData(fileData);
+          string decryptedText = DecryptData(fileData);
 
           if (decryptionError)
           {
-            myLine = string.Empty;
+            decryptedText = string.Empty;
             EventAggregator.GetEvent<MessageCompletionEvent>().Subscribe(ContinueDecryptLogFiles);
             string errorString = string.Format("{0} {1}", ResourceManager.GetValue("eTEXT_DECRYPT_FAILURE"), Path.GetFileName(filePath));
             MessagePayload payload = new MessagePayload(MessageState.Load, MessageType.Error, ResourceManager.GetValue("eTEXT_ERROR"), errorString, true);
@@ -853,7 +853,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
           if (fileNameWithoutExtensionAndIncrement.Equals(previousFileName) || string.IsNullOrEmpty(previousFileName))
           {
-            data = data + myLine;
+            data = data + decryptedText;
             previousFileName = fileNameWithoutExtensionAndIncrement;
             if (i >= (encryptedLogFiles.Count - 1))
             {
@@ -867,7 +867,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
           {
             WriteDataLogFile(filePath, previousFileName, data);
             previousFileName = fileNameWithoutExtensionAndIncrement;
-            data = myLine;
+            data = decryptedText;
           }
 
           if (i >= (encryptedLogFiles.Count - 1))
@@ -1014,7 +1014,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             Mouse.OverrideCursor = Cursors.Wait;
           });
           string data = string.Empty;
-          string myLine = string.Empty;
+          string decryptedText = string.Empty;
           string fileNameWithoutExtensionAndIncrement = string.Empty;
           string previousFileName = string.Empty;
           string resultFileName = string.Empty;
@@ -1068,11 +1068,11 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                   }
                 }
               }
-              myLine = DecryptData(fileData);
+              decryptedText = DecryptData(fileData);
 
               if (decryptionError)
               {
-                myLine = string.Empty;
+                decryptedText = string.Empty;
                 EventAggregator.GetEvent<MessageCompletionEvent>().Subscribe(ContinueDecryptLogFiles);
                 string errorString = string.Format("{0} {1}", ResourceManager.GetValue("eTEXT_DECRYPT_FAILURE"), Path.GetFileName(filePath));
                 MessagePayload payload = new MessagePayload(MessageState.Load, MessageType.Error, ResourceManager.GetValue("eTEXT_ERROR"), errorString, true);
@@ -1095,7 +1095,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
               if (resultFileName.Equals(previousResultFileName) || string.IsNullOrEmpty(previousResultFileName))
               {
-                data = data + myLine;
+                data = data + decryptedText;
                 previousFileName = fileNameWithoutExtensionAndIncrement;
                 previousResultFileName = previousFileName + fileExtention;
 
@@ -1110,7 +1110,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             {
               string fileNameToDisplay = string.IsNullOrEmpty(previousFileName) ? resultFileName : previousResultFileName;
               DisplayDataLogFile(fileNameToDisplay, data);
-              data = fileExtention.Equals(encryptedFileExtention) ? myLine : string.Empty;
+              data = fileExtention.Equals(encryptedFileExtention) ? decryptedText : string.Empty;
             }
 
             if (i >= (encryptedLogFiles.Count - 1) && !string.IsNullOrEmpty(data))

@@ -13,6 +13,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
     using Microsoft.Practices.Prism.Events;
     using Talvevan.EZZone.Model;
+    using Talvevan.EZZone.Model.Utility;
     using Talvevan.EZZone.UI.Infrastructure.Events;
     using Talvevan.EZZone.UI.Infrastructure.ViewModels;
     using Talvevan.EZZone.Watbus;
@@ -242,7 +243,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         /// <summary>
         /// The field starts as an empty handler so it is never null and can be invoked directly.
         /// </summary>
-        private EventHandler scanCompleted = (param0, param1) => { };
+        private EventHandler scanCompleted = (sender, e) => { };
         /// <summary>
         /// Public event to inform the service that the scan is completed.
         /// </summary>
@@ -256,8 +257,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 do
                 {
                     orig = this.scanCompleted;
-                    EventHandler modi = (EventHandler)Delegate.Combine(orig, value);
-                    found = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.scanCompleted, modi, orig);
+                    EventHandler updated = (EventHandler)Delegate.Combine(orig, value);
+                    found = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.scanCompleted, updated, orig);
                 }
                 while (found != orig);
             }
@@ -269,8 +270,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 do
                 {
                     orig = this.scanCompleted;
-                    EventHandler modi = (EventHandler)Delegate.Remove(orig, value);
-                    found = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.scanCompleted, modi, orig);
+                    EventHandler updated = (EventHandler)Delegate.Remove(orig, value);
+                    found = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.scanCompleted, updated, orig);
                 }
                 while (found != orig);
             }
@@ -280,7 +281,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         /// The field starts as an empty handler so selectedOnlineSystem_SystemClosed can invoke it
         /// without a null check.
         /// </summary>
-        private EventHandler systemsClosed = (param0, param1) => { };
+        private EventHandler systemsClosed = (sender, e) => { };
         /// <summary>
         /// Public event to inform the service strategy/presentation layers that the systems were closed.
         /// </summary>
@@ -292,8 +293,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 do
                 {
                     orig = this.systemsClosed;
-                    EventHandler modi = (EventHandler)Delegate.Combine(orig, value);
-                    found = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.systemsClosed, modi, orig);
+                    EventHandler updated = (EventHandler)Delegate.Combine(orig, value);
+                    found = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.systemsClosed, updated, orig);
                 }
                 while (found != orig);
             }
@@ -303,8 +304,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 do
                 {
                     orig = this.systemsClosed;
-                    EventHandler modi = (EventHandler)Delegate.Remove(orig, value);
-                    found = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.systemsClosed, modi, orig);
+                    EventHandler updated = (EventHandler)Delegate.Remove(orig, value);
+                    found = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.systemsClosed, updated, orig);
                 }
                 while (found != orig);
             }
@@ -395,7 +396,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     IEZSystem newSystem = new OnlineEZSystem(location);
                     this.OnlineSystems.Add(newSystem);
 
-                    ((OnlineEZSystem)newSystem).PropertyChanged += this.System_PropertyChanged;
+                    newSystem.PropertyChanged += this.System_PropertyChanged;
 
                     Logger.Log("Call RefreshDevices for " + location.Description, Microsoft.Practices.Prism.Logging.Category.Info, Microsoft.Practices.Prism.Logging.Priority.None);
                     newSystem.RefreshDevices();
@@ -864,7 +865,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                         }
                         else
                         {
-                            IFeature feature = this.DeviceToReset.Feature(70, 1);
+                            IFeature feature = this.DeviceToReset.Feature(DeviceClassIDs.NETWORK, 1);
                             if (feature.MemberIds.Contains(16))
                             {
                                 this.ipAddressModeMember = feature.Member(16);

@@ -284,10 +284,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         /// <returns>Returns the image or null</returns>
         private static BitmapImage GetBitmapImage(Uri uri)
         {
-            BitmapImage image = null;
-
-            image = new BitmapImage(uri);
-            return image;
+            return new BitmapImage(uri);
         }
 
         /// <summary>

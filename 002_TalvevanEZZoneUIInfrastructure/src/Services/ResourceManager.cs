@@ -177,7 +177,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services {
 
       // lookupDictionary and translationsByText are filled together, so any key that passed the
       // check above is present here.
-      return  (int) lookupDictionary[key];
+      return lookupDictionary[key];
     }
 
     /// <summary>

@@ -1110,17 +1110,17 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                 {
                     // Temperature units are copied onto the system model and then still written to
                     // the device, because this branch does not continue.
-                    if (attribute.ClassId == 3 && attribute.Instance == 1 && attribute.MemberId == 5)
+                    if (attribute.ClassId == DeviceClassIDs.TEMPERATURE && attribute.Instance == 1 && attribute.MemberId == DeviceClassIDs.TEMPERATURE_UNITS)
                     {
                         this.EZSystem.TemperatureUnits = Convert.ToInt32(attribute.ValueAsLong);
                     }
                     else if (attribute.ClassId == 36 || attribute.ClassId == 92 ||
-                            (attribute.ClassId == 70 && attribute.MemberId > 6 &&
+                            (attribute.ClassId == DeviceClassIDs.NETWORK && attribute.MemberId > 6 &&
                             ((OnlineEZSystem)this.EZSystem).CommsInterface == InterfaceType.Ethernet))
                     {
                         // These attributes are counted as loaded but never written. This keeps
                         // TotalFeaturesLoaded equal to totalFeaturesToLoad at the end. Class 70
-                        // members above 6 are only skipped on a copper interface.
+                        // members above 6 are only skipped on an Ethernet interface.
                         this.TotalFeaturesLoaded++;
                         continue;
                     }
@@ -1346,8 +1346,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
             // Only the first device that supports defaulting is restored. Callers must make sure
             // there is at least one, or device is null here.
-            IFeature deviceManager = device.Feature(1, 1);
-            IMember deviceResetAction = deviceManager.Member(13);
+            IFeature deviceManager = device.Feature(DeviceClassIDs.DEVICE_MANAGER, 1);
+            IMember deviceResetAction = deviceManager.Member(DeviceClassIDs.DEVICE_MANAGER_RESET_ACTION);
             deviceResetAction.ValueAsNumber = 31; // restore
             system.FactoryDefault(device.ProductType, device.Zone);
             Talvevan.EZZone.Model.Model.Logger.Log(string.Format("Starting a restore for device: {0}", device.FullDescription), LoggerCategory.Service);
@@ -1607,7 +1607,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                     // The label takes the profile name from member 4 of the first Device element.
                     // Any missing element falls back to an empty name instead of failing the
                     // import.
-                    deviceProfileName = xDocument.Descendants().FirstOrDefault(n => n.Name.LocalName.Equals("Device")).Descendants("WatbusAttributes").Where(a => a.Element("MemberId").Value.Equals(4.ToString())).FirstOrDefault();
+                    deviceProfileName = xDocument.Descendants().FirstOrDefault(n => n.Name.LocalName.Equals("Device")).Descendants("WatbusAttributes").Where(a => a.Element("MemberId").Value.Equals(DeviceClassIDs.PROFILE_NAME.ToString())).FirstOrDefault();
                     this.ProgressLabel = string.Format("{0} {1}", string.Format(this.ResourceManager.GetValue("eTEXT_IMPORTING_PROFILE"), deviceProfileName.Element("ValueAsString").Value), device.FullDescription);
                 }
                 catch
@@ -1635,7 +1635,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.EZSystem = null;
             this.ProgressTitle = string.Empty;
             this.ProgressLabel = string.Empty;
-            ((ProfileContainerBase)device.ProfileCoordinator).Reload();
+            device.ProfileCoordinator.Reload();
             MessagePayload messagePayload = null;
             if (string.IsNullOrEmpty(this.CompletionMessage))
             {
@@ -1752,7 +1752,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
             this.EZSystem = null;
             this.ProgressTitle = string.Empty;
             this.ProgressLabel = string.Empty;
-            ((ProfileContainerBase)profile.Device.ProfileCoordinator).Reload();
+            profile.Device.ProfileCoordinator.Reload();
             MessagePayload messagePayload = null;
             if (string.IsNullOrEmpty(this.CompletionMessage))
             {
@@ -1891,7 +1891,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         /// <param name="device">The device<see cref="IDevice"/></param>
         private void SetDeviceToSafeState(IDevice device)
         {
-            IFeature dmClassFeature = device.Feature(1, 1);
+            IFeature dmClassFeature = device.Feature(DeviceClassIDs.DEVICE_MANAGER, 1);
             // Devices without member 53 are written without this step.
             if (dmClassFeature.MemberIds.Contains(53))
             {
@@ -1909,7 +1909,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
         {
             // Instance 1 of class 1 member 11 is still written. Only the other instances are
             // skipped.
-            if (attributes.ClassId == 1 && attributes.Instance != 1 && attributes.MemberId == 11)
+            if (attributes.ClassId == DeviceClassIDs.DEVICE_MANAGER && attributes.Instance != 1 && attributes.MemberId == 11)
             {
                 // DO not write module communication health attributes for instance 2-8
                 return;
@@ -1998,7 +1998,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                             // the device's old value against the new id. The imported profile
                             // therefore goes to an unused id rather than replacing the one the
                             // file names.
-                            case 2:
+                            case DeviceClassIDs.PROFILE_ID:
                                 reportItem.InitialValue = ((int)profileMember.ValueAsNumber).ToString();
                                 int profilesProfileId = device.ProfileCoordinator.NextAvailableProfileID;
                                 reportItem.FileValue = profilesProfileId.ToString();
@@ -2013,7 +2013,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                                 profileFeature.Load(true);
                                 writeCommandFound = true;
                                 break;
-                            case 4:
+                            case DeviceClassIDs.PROFILE_NAME:
                                 reportItem.InitialValue = profileMember.ValueAsString;
                                 reportItem.FileValue = attribute.ValueAsString;
                                 this.updatedMemberValues.Add(reportItem);
@@ -2025,8 +2025,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
                                 break;
                             case 19:
-                                reportItem.MemberId = PROFILE_TIME_INTERVAL;
-                                reportItem.InitialValue = ((int)profileFeature.Member(PROFILE_TIME_INTERVAL).ValueAsNumber).ToString();
+                                reportItem.MemberId = DeviceClassIDs.PROFILE_STEP_INDEX;
+                                reportItem.InitialValue = ((int)profileFeature.Member(DeviceClassIDs.PROFILE_STEP_INDEX).ValueAsNumber).ToString();
                                 this.updatedMemberValues.Add(reportItem);
                                 // The step index is written only once per step. If a member 3
                                 // write already ran for this step, it is reported as 1 and no
@@ -2044,7 +2044,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                                 {
                                     profileMember.ValueAsEnum = 1375;
                                     profileFeature.Load(true);
-                                    reportItem.ProfileStepIndex = (int)profileFeature.Member(PROFILE_TIME_INTERVAL).ValueAsNumber;
+                                    reportItem.ProfileStepIndex = (int)profileFeature.Member(DeviceClassIDs.PROFILE_STEP_INDEX).ValueAsNumber;
                                     reportItem.FileValue = reportItem.ProfileStepIndex.ToString();
                                 }
 
@@ -2058,7 +2058,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
                                 break;
                             // Member 20 is never written from the file. Changing this skips the
                             // step-index handling under case 19.
-                            case 20:
+                            case DeviceClassIDs.PROFILE_STEP_INDEX:
                                 break;
                             default:
                                 this.WriteAttributes(device, attribute);

@@ -19,7 +19,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Utility
                 throw new ArgumentNullException("resourceName");
             }
 
-            return CreatePackUri((string)null, (string)null, resourceName);
+            return CreatePackUri(null, null, resourceName);
         }
 
         public static Uri CreatePackUri(string folderName, string resourceName)
@@ -29,7 +29,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Utility
                 throw new ArgumentNullException("resourceName");
             }
 
-            return CreatePackUri((string)null, folderName, resourceName);
+            return CreatePackUri(null, folderName, resourceName);
         }
 
         /// <summary>

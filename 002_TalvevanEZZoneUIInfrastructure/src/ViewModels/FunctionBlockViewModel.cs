@@ -380,7 +380,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
                         Producers.Add(viewModel);
 
                         // Check do we need to add the producer to the selection
-                        producerPayload.Device.RegisterProducer((IProducer)producer);
+                        producerPayload.Device.RegisterProducer(producer);
                         if (producerPayload.ExcludedProducers.Where(p => (p.FunctionBlock.FunctionBlockID == producer.FunctionBlock.FunctionBlockID)
                                 && (p.FunctionBlock.Instance == producer.FunctionBlock.Instance)
                                 && (p.ProducerSourceID == producer.ProducerSourceID)).FirstOrDefault() == null)
@@ -406,7 +406,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
                         Producers.Add(viewModel);
 
                         // Check do we need to add the producer to the selection
-                        producerPayload.Device.RegisterProducer((IProducer)producer);
+                        producerPayload.Device.RegisterProducer(producer);
                         if (producerPayload.ExcludedProducers.Where(p => (p.FunctionBlock.FunctionBlockID == producer.FunctionBlock.FunctionBlockID)
                                 && (p.FunctionBlock.Instance == producer.FunctionBlock.Instance)
                                 && (p.ProducerSourceID == producer.ProducerSourceID)).FirstOrDefault() == null)
@@ -432,7 +432,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
                         Producers.Add(viewModel);
 
                         // Check do we need to add the producer to the selection
-                        producerPayload.Device.RegisterProducer((IProducer)producer);
+                        producerPayload.Device.RegisterProducer(producer);
                         if (producerPayload.ExcludedProducers.Where(p => (p.FunctionBlock.FunctionBlockID == producer.FunctionBlock.FunctionBlockID)
                                 && (p.FunctionBlock.Instance == producer.FunctionBlock.Instance)
                                 && (p.ProducerSourceID == producer.ProducerSourceID)).FirstOrDefault() == null)

@@ -70,6 +70,9 @@ namespace Talvevan.EZZone.Model.Utility
         /// <summary>Profile members from this id on describe the steps.</summary>
         internal const int PROFILE_FIRST_STEP_MEMBER = 19;
 
+        /// <summary>Profile member: the index of the step being written.</summary>
+        internal const int PROFILE_STEP_INDEX = 20;
+
         #endregion Fields
     }
 }
