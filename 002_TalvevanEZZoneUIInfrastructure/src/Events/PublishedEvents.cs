@@ -3,6 +3,7 @@ using Microsoft.Practices.Prism.Events;
 using Talvevan.EZZone.Model;
 using Talvevan.EZZone.Model.FunctionBlocks;
 using Talvevan.EZZone.UI.Infrastructure.Security;
+using Unity;
 
 namespace Talvevan.EZZone.UI.Infrastructure.Events
 {

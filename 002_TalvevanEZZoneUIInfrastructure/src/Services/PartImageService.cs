@@ -8,7 +8,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
     using System.Windows.Media.Imaging;
     using Microsoft.Practices.Prism.Logging;
     using System.Drawing;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using Talvevan.EZZone.UI.Infrastructure.Utility;
     using Talvevan.EZZone.Model;

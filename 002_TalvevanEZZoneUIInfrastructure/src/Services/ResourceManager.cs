@@ -7,7 +7,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services {
   using System.Linq;
   using global::System;
 
-  using Microsoft.Practices.ServiceLocation;
+  using CommonServiceLocator;
 
   using Talvevan.EZZone.DataSqlConnection;
   using Talvevan.EZZone.UI.Infrastructure.Services;

@@ -6,8 +6,8 @@ namespace Talvevan.EZZone.UI.Infrastructure.Services
 
     using Microsoft.Practices.Prism.Events;
     using Microsoft.Practices.Prism.Logging;
-    using Microsoft.Practices.ServiceLocation;
-    using Microsoft.Practices.Unity;
+    using CommonServiceLocator;
+    using Unity;
 
     using Talvevan.EZZone.UI.Infrastructure.Utility;
 

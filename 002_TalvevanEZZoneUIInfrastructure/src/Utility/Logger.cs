@@ -1,5 +1,5 @@
 using Microsoft.Practices.Prism.Logging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Talvevan.EZZone.UI.Infrastructure.Utility
 {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Talvevan.EZZone.UI.Infrastructure.Utility
 {

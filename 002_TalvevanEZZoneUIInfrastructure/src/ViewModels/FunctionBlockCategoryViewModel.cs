@@ -3,7 +3,7 @@ namespace Talvevan.EZZone.UI.Infrastructure.ViewModels
     #region Using
 
     using Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
 using System.ComponentModel;
 using System.Windows.Input;

@@ -1,6 +1,6 @@
 #region Using Directives
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 #endregion
 

@@ -5,7 +5,7 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Logging;
 using Microsoft.Practices.Prism.ViewModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
@@ -15,7 +15,7 @@ using Talvevan.EZZone.Model;
 using Talvevan.EZZone.UI.Infrastructure.Events;
 using Talvevan.EZZone.UI.Infrastructure.Services;
 using Talvevan.EZZone.UI.Infrastructure.Utility;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Threading;
 using Timer = System.Timers.Timer;
 
