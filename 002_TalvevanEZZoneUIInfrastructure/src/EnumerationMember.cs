@@ -7,10 +7,10 @@ namespace Talvevan.EZZone.UI.Infrastructure
     /// </summary>
     public class EnumerationMember
     {
+        public String Description { get; set; }
         /// <summary>
         /// Held as object, so enum values are boxed; compare them with Equals, not ==.
         /// </summary>
-        public String Description { get; set; }
         public Object Value { get; set; }
     }
 }
