@@ -59,7 +59,7 @@ namespace TalvevanEZZone.Tests
     }
 
     /// <summary>
-    /// The jobs of the shell's services on a scanned system. A console shell has no
+    /// The shell's services at work on a scanned system. A console shell has no
     /// synchronization context, so UI-thread subscribers run at once; the tests run the same way.
     /// </summary>
     public class ScannedSystemServicesTests : IClassFixture<ScannedSystemFixture>

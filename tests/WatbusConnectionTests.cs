@@ -11,8 +11,8 @@ using Xunit;
 namespace TalvevanEZZone.Tests
 {
     /// <summary>
-    /// Part 001 as WatbusFactory joins it: the unconnected bus, Ethernet locations, and requests
-    /// over the Ethernet link to a device played by a loopback listener.
+    /// The Watbus connection library as WatbusFactory joins it: the unconnected bus, Ethernet
+    /// locations, and requests over the Ethernet link to a device played by a loopback listener.
     /// </summary>
     public class WatbusConnectionTests
     {

@@ -41,10 +41,10 @@ namespace TalvevanEZZone.Tests
     }
 
     /// <summary>
-    /// Each job of part 001 from WatbusFactory through the Ethernet link to the stand-in
-    /// controllers and back, then the rules and error paths those jobs rest on.
+    /// Each request of the Watbus connection library from WatbusFactory through the Ethernet link
+    /// to the stand-in controllers and back, then the rules and error paths those requests rest on.
     /// </summary>
-    public class WatbusJobTests : IClassFixture<EthernetStandInFixture>
+    public class WatbusRequestTests : IClassFixture<EthernetStandInFixture>
     {
         private const DeviceType Controller = DeviceType.Controller;
         private const eTemperatureUnits Native = eTemperatureUnits.eTEMPERATURE_UNITS_NATIVE;
@@ -53,7 +53,7 @@ namespace TalvevanEZZone.Tests
         private readonly EthernetStandInFixture fixture;
         private readonly IWatbusData bus;
 
-        public WatbusJobTests(EthernetStandInFixture fixture)
+        public WatbusRequestTests(EthernetStandInFixture fixture)
         {
             this.fixture = fixture;
             bus = fixture.Bus;
