@@ -5,10 +5,10 @@ using ExtendedObjectPool;
 namespace Talvevan.EZZone.Watbus.Connection
 {
     /// <summary>
-    /// Writes member values of several types. Every request has the form function 1, function code,
-    /// class, member, instance, representation, then the value, with no sub-function byte. The Sync
-    /// methods share instance fields for status, so concurrent waits on one instance are not
-    /// independent.
+    /// Writes member values of several types. Every request has the form function 1, function
+    /// code, class, member, instance, representation, then the value, with no sub-function byte.
+    /// The Sync methods share instance fields for status, so concurrent waits on one instance are
+    /// not independent.
     /// </summary>
     internal class SetValueFunction : BaseValueFunction
     {
